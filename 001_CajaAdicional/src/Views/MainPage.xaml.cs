@@ -1,0 +1,1006 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using CajaAdicional.Models;
+using CajaAdicional.Popups;
+using CajaAdicional.Socket;
+using Newtonsoft.Json;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CajaAdicional.Views
+{
+    public partial class MainPage : ContentPage, INotifyPropertyChanged
+    {
+        /// <summary>
+        /// The most recently constructed or shown page is held here, so socket and popup code
+        /// outside this page can reach the live sale screen. OnAppearing sets it again because new
+        /// MainPage instances get pushed on top.
+        /// </summary>
+        public static MainPage MainSell { get; private set; }
+        #region Propiedades
+
+        private ObservableCollection<Categorias> _catItems = null;
+        private ObservableCollection<Inventario> _items = null;
+        private ObservableCollection<Inventario> _sellItems = null;
+        private string _employed = null;
+        private string _currentNote = null;
+        private string _anotacion = null;
+        private bool isOpenItems = false;
+        private decimal _total;
+        private decimal Descuento = 0;
+        private bool isLoading = false;
+        private Categorias categorie;
+
+        public Command onScanItemCommand => _onScanItemCommand ?? (_onScanItemCommand = new Command(async () => await onScan()));
+        public Command onPrintCommand => _onPrintCommand ?? (_onPrintCommand = new Command(async () => await onPrint()));
+        public Command onPendientesCommand => _onPendientesCommand ?? (_onPendientesCommand = new Command(async () => await onPendientes()));
+        public Command onMenu1Command => _onMenu1Command ?? (_onMenu1Command = new Command(async () => await onMenu1()));
+        public Command onMenu2Command => _onMenu2Command ?? (_onMenu2Command = new Command(async () => await onMenu2()));
+        public Command onPrinterCommand => _onPrinterCommand ?? (_onPrinterCommand = new Command(async () => await onPrinter()));
+        public Command onCleanSellCommand => _onCleanSellCommand ?? (_onCleanSellCommand = new Command(async () => await onCleanSell()));
+        public Command onExitCommand => _onExitCommand ?? (_onExitCommand = new Command(async () => await onExit()));
+        private Command _onScanItemCommand;
+        private Command _onPrintCommand;
+        private Command _onPendientesCommand;
+        private Command _onMenu1Command;
+        private Command _onMenu2Command;
+        private Command _onPrinterCommand;
+        private Command _onCleanSellCommand;
+        private Command _onExitCommand;
+
+        public decimal CurrentTotal
+        {
+            get { return this._total; }
+
+            set
+            {
+                this._total = value;
+                OnPropertyChanged("CurrentTotal");
+            }
+        }
+
+        public string Employed
+        {
+            get { return this._employed; }
+            set
+            {
+                this._employed = value;
+                OnPropertyChanged("Employed");
+            }
+        }
+
+        public string CurrentNote
+        {
+            get { return this._currentNote; }
+
+            set
+            {
+                this._currentNote = value;
+                OnPropertyChanged("CurrentNote");
+            }
+        }
+
+        public string Anotacion
+        {
+            get { return this._anotacion; }
+            set
+            {
+                this._anotacion = value;
+                OnPropertyChanged("Anotacion");
+            }
+        }
+
+        private Clients _client = null;
+
+        public Clients Client
+        {
+            get { return _client; }
+
+            set
+            {
+                _client = value;
+                OnPropertyChanged("Client");
+            }
+        }
+
+        public ObservableCollection<Categorias> CatItems
+        {
+            get { return _catItems; }
+            set
+            {
+                _catItems = value;
+                OnPropertyChanged("CatItems");
+            }
+        }
+
+        public ObservableCollection<Inventario> Items
+        {
+            get { return _items; }
+            set
+            {
+                _items = value;
+                OnPropertyChanged("Items");
+            }
+        }
+
+        public ObservableCollection<Inventario> SellItems
+        {
+            get { return _sellItems; }
+            set
+            {
+                _sellItems = value;
+                OnPropertyChanged("SellItems");
+            }
+        }
+
+        /// <summary>
+        /// Star heights let the two rows share the space. Setting one to 0 Absolute hides that row
+        /// entirely.
+        /// </summary>
+        private GridLength _rowHeight = new GridLength(5, GridUnitType.Star);
+
+        public GridLength RowHeight
+        {
+            get
+            {
+                return _rowHeight;
+            }
+            set
+            {
+                _rowHeight = value;
+                OnPropertyChanged("RowHeight");
+            }
+        }
+
+        private GridLength _rowHeight2 = new GridLength(5, GridUnitType.Star);
+
+        public GridLength RowHeight2
+        {
+            get
+            {
+                return _rowHeight2;
+            }
+            set
+            {
+                _rowHeight2 = value;
+                OnPropertyChanged("RowHeight2");
+            }
+        }
+
+        #endregion Propiedades
+
+        private string PromoCode = string.Empty;
+        private string PromoInvoiceID = string.Empty;
+        private Tables table = null;
+
+        /// <summary>
+        /// A null table means a counter sale with no table row. A table means a restaurant order,
+        /// whose saved cart is restored from the table's JSON.
+        /// </summary>
+        public MainPage(Tables item = null)
+        {
+            InitializeComponent();
+            MainSell = this;
+            table = item;
+
+            CatItems = new ObservableCollection<Categorias>();
+            Items = new ObservableCollection<Inventario>();
+            SellItems = new ObservableCollection<Inventario>();
+
+            Client = Globals.ClientDefault();
+
+            Employed = Globals.user.Name;
+            CurrentTotal = 0;
+
+            if (table != null)
+            {
+                // Non-admin users lose the second row while working on a table.
+                if (!Globals.IsAdmin(Globals.user))
+                {
+                    RowHeight2 = new GridLength(0, GridUnitType.Absolute);
+                }
+
+                Title = table.Name;
+
+                // The cart is restored from the table's stored JSON before the server is asked for
+                // the current order, so totals show immediately.
+                if (!string.IsNullOrEmpty(table.Items))
+                {
+                    var items = new ObservableCollection<Inventario>(JsonConvert.DeserializeObject<List<Inventario>>(table.Items));
+
+                    if (items != null)
+                    {
+                        SellItems = items;
+                        CurrentTotal = Total();
+                    }
+                }
+                Globals.client.SendMessage(WebType.GetTableOrder, table);
+            }
+            else
+            {
+                // With no table, the table row is collapsed.
+                RowHeight = new GridLength(0, GridUnitType.Absolute);
+            }
+
+            Categorias.ItemsSource = CatItems;
+            Articulos.ItemsSource = Items;
+            Carrito.ItemsSource = SellItems;
+            Globals.client.SendMessage(WebType.GetCategories, null);
+
+            // BindingContext is set last, after the collections and initial values exist, so
+            // bindings read filled state.
+            BindingContext = this;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            MainSell = this;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+        }
+
+        public void ReloadCategory(List<Categorias> items)
+        {
+            // Replacing the category list always returns the view to categories, even if items
+            // were open.
+            CatItems = new ObservableCollection<Categorias>(items);
+            Categorias.ItemsSource = CatItems;
+            Categorias.IsVisible = true;
+            ItemsContent.IsVisible = false;
+            isOpenItems = false;
+        }
+
+        /// <summary>
+        /// The short delay lets the new item source render before the category list is hidden.
+        /// </summary>
+        public async void ReloadItems(List<Inventario> items)
+        {
+            Items = new ObservableCollection<Inventario>(items);
+            Articulos.ItemsSource = Items;
+            await Task.Delay(100);
+            Categorias.IsVisible = false;
+            ItemsContent.IsVisible = true;
+            isOpenItems = true;
+        }
+
+        /// <summary>
+        /// Items are appended only when no item with the same Id is already listed. Duplicates in
+        /// the incoming list are also skipped after the first.
+        /// </summary>
+        public void MoreItems(List<Inventario> items)
+        {
+            foreach (var item in items)
+            {
+                var _item = Items.Where(x => x.Id == item.Id).FirstOrDefault();
+
+                if (_item == null)
+                {
+                    Items.Add(item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Here the total is the plain sum of Price, without the tax and discount logic in Total().
+        /// </summary>
+        public async void ReloadSellItems(List<Inventario> items)
+        {
+            SellItems.Clear();
+
+            SellItems = new ObservableCollection<Inventario>(items);
+
+            Carrito.ItemsSource = SellItems;
+
+            // Calculating
+            CurrentTotal = 0;
+            foreach (var item in SellItems)
+            {
+                CurrentTotal += item.Price;
+            }
+        }
+
+        #region Eventos
+
+        private void onCategoryCommand(object sender, ItemTappedEventArgs e)
+        {
+            categorie = e.Item as Categorias;
+
+            if (categorie != null)
+            {
+                Globals.client.SendMessage(WebType.GetInventary, categorie);
+            }
+        }
+
+        private async void onItemBack(object sender, EventArgs e)
+        {
+            ItemsContent.IsVisible = false;
+            Categorias.IsVisible = true;
+            isOpenItems = false;
+            await Task.Delay(10);
+        }
+
+        /// <summary>
+        /// The server receives the current client with the item, so price selection can depend on
+        /// who is buying.
+        /// </summary>
+        private async void onItemCommand(object sender, ItemTappedEventArgs e)
+        {
+            if (e.Item is Inventario item)
+            {
+                var data = new WebData();
+
+                data.Data.Add(Client);
+                data.Data.Add(item);
+
+                Globals.client.SendMessage(WebType.SetItemToSell, data);
+            }
+        }
+
+        private async Task onUserAdd()
+        {
+            var page = new ClientInfoPage();
+            page.CallBack = new EventHandler<object>(AddClient_Callback);
+            await Navigation.PushAsync(page);
+        }
+
+        private void AddClient_Callback(object sender, object e)
+        {
+            if (e is Clients client)
+            {
+                Client = client;
+            }
+        }
+
+        private async Task onUserSearch()
+        {
+            var page = new ClientSearchPage();
+            page.CallBack = new EventHandler<object>(onclientSearchBack);
+            await PopupNavigation.Instance.PushAsync(page);
+        }
+
+        private void onclientSearchBack(object sender, object e)
+        {
+            if (e is Clients client)
+            {
+                Client = client;
+            }
+        }
+
+        private async Task onUserDelete()
+        {
+            bool answer = await Application.Current.MainPage.DisplayAlert("Confirmación", "¿Está seguro que desea quitar este cliente de la venta?", "Si", "No");
+            if (answer)
+            {
+                Client = Globals.ClientDefault();
+            }
+        }
+
+        /// <summary>
+        /// Adds one line to the cart. When to_sell is true, the client price lookup and the group,
+        /// combo and scale popups are skipped, so the units and price given are taken as already
+        /// resolved. Units of zero or less become 1.
+        /// </summary>
+        public async Task ItemToSell(Inventario item, decimal units = 1, bool to_sell = false)
+        {
+            var _item = new Inventario();
+            // The catalog item is copied, so cart changes never touch the listed item's fields.
+            _item.Copy(item);
+
+            if (units <= 0)
+            {
+                units = 1;
+            }
+
+            _item.Units = units;
+
+            // Verificacion de tipo de cliente para obtener su precio
+            if (!to_sell)
+            {
+                // Client ID 0 or less is the default client and keeps the item's own Real_Price.
+                // TypePrice 0, 1 and 2 pick Price, Price2 and Price3. Any other value uses Price.
+                if (Client.ID > 0)
+                {
+                    switch (Client.TypePrice)
+                    {
+                        case 0:
+                            _item.Real_Price = _item.Price;
+                            break;
+
+                        case 1:
+                            _item.Real_Price = _item.Price2;
+                            break;
+
+                        case 2:
+                            _item.Real_Price = _item.Price3;
+                            break;
+
+                        default:
+                            _item.Real_Price = _item.Price;
+                            break;
+                    }
+
+                    // An unset tier price of 0 falls back to the base price instead of selling for
+                    // free.
+                    if (_item.Real_Price == 0)
+                    {
+                        _item.Real_Price = _item.Price;
+                    }
+                }
+            }
+
+            // Price becomes the line amount from GetPrice, so every later sum reads Price as the
+            // line total, not the unit price.
+            _item.Price = _item.GetPrice();
+
+            await Task.Delay(10);
+            // Verificacion de tipo de articulo por gramo o unidad
+            // GRUPO O COMBO SELECCIÓN
+            if (!to_sell)
+            {
+                // Group items (TypeUnit 3) and combos with sub-items (5) leave here. Their popup
+                // decides what finally reaches the cart.
+                if (_item.TypeUnit == 3)
+                {
+                    var page = new ItemGroupSelectPage(_item);
+                    await PopupNavigation.Instance.PushAsync(page);
+                    return;
+                }
+                else if (_item.TypeUnit == 5 && !string.IsNullOrEmpty(_item.Items))
+                {
+                    var page = new ItemComboSelectPage(_item);
+                    await PopupNavigation.Instance.PushAsync(page);
+                    return;
+                }
+                // VENTAS CON BÁSCULAS
+                else if ((_item.TypeUnit == (int)ItemType.g && !_item.Dinamico) ||
+                    _item.TypeUnit == (int)ItemType.container && !_item.Dinamico ||
+                    _item.TypeUnit == (int)ItemType.unidades2 && !_item.Dinamico)
+                {
+                    var page = new BasculaDialogPage(_item);
+                    await PopupNavigation.Instance.PushAsync(page);
+                    return;
+                }
+            }
+
+            // Only plain unit items are merged into an existing line. Every other type is appended
+            // as a new line.
+            if (_item.TypeUnit == (int)ItemType.unidades)
+            {
+                if (_item.Inventariar)
+                {
+                    // The limit is the stock still available after what the cart already holds. A
+                    // non-positive limit or fewer units than requested shows "agotado" and adds
+                    // nothing.
+                    var limit = Extentions.GetRealCurrentCount(SellItems, item, _item, true);
+
+                    if (limit >= units && limit > 0)
+                    {
+                        // Stock shown in the browse list is lowered by the units just taken.
+                        var itemFind = Items.Where(x => x.Id > 0 && x.Id == _item.Id && x.ChildID == _item.ChildID && x.Inventariar && !x.isPrint).FirstOrDefault();
+                        if (itemFind != null)
+                        {
+                            itemFind.Units -= _item.Units;
+                        }
+
+                        // Si se agregará uno ya existente, se recupera sus unidades
+                        if (SellItems.Count > 0)
+                        {
+                            // Printed lines (isPrint) are never merged, so items already sent to
+                            // the kitchen keep their quantity. New units go on a fresh line or an
+                            // unprinted one.
+                            var i = SellItems.Where(x => x.Id > 0 && x.Id == _item.Id && x.ChildID == _item.ChildID && x.Inventariar && !x.isPrint).FirstOrDefault();
+                            if (i != null)
+                            {
+                                // Se actualiza unidades
+                                _item.Units += i.Units;
+                                // After merging, the price is recomputed from the combined units.
+                                // Example: 2 in cart plus 1 added gives 3 units on a single line.
+                                _item.Price = _item.GetPrice();
+                                // The old line is removed before the merged one is added, so the
+                                // cart never holds both.
+                                SellItems.Remove(i);
+                            }
+                        }
+
+                        // order_id is taken after that removal, so a merged line moves to the end
+                        // with Count + 1.
+                        _item.order_id = SellItems.Count + 1;
+                        SellItems.Add(_item);
+                        Carrito.ItemsSource = SellItems;
+                        await Task.Delay(10);
+                        CurrentTotal = Total();
+                    }
+                    else
+                    {
+                        MesssageView.window.MessageShow("Artículo agotado", Xamarin.Forms.Color.FromHex("#fa3a39"));
+                    }
+                }
+                else
+                {
+                    if (SellItems.Count > 0)
+                    {
+                        var i = SellItems.Where(x => x.Id == _item.Id && x.ChildID == _item.ChildID && !x.Inventariar && !x.isPrint).FirstOrDefault();
+                        if (i != null)
+                        {
+                            // Se actualiza unidades
+                            _item.Units += i.Units;
+                            _item.Price = _item.GetPrice();
+                            SellItems.Remove(i);
+                        }
+                    }
+
+                    _item.order_id = SellItems.Count + 1;
+                    SellItems.Add(_item);
+                    Carrito.ItemsSource = SellItems;
+                    await Task.Delay(10);
+                    CurrentTotal = Total();
+                }
+            }
+            else
+            {
+                SellItems.Add(_item);
+                await Task.Delay(10);
+                CurrentTotal = Total();
+            }
+        }
+
+        /// <summary>
+        /// Total = SubTotal + included tax + added tax - Descuento. SubTotal already removed the
+        /// included tax, so this adds it back. Example: one line of 116 with Iva 16 included gives
+        /// SubTotal 100 and Total 116. Any exception yields 0.
+        /// </summary>
+        public decimal Total()
+        {
+            decimal total = new decimal();
+
+            try
+            {
+                // Descuento is subtracted here as an amount.
+                total = (SubTotal() + (TaxIncluido() + TaxAgregado())) - Descuento;
+            }
+            catch
+            {
+                return 0;
+            }
+
+            return total;
+        }
+
+        public decimal SubTotal()
+        {
+            decimal subtotal = new decimal();
+
+            try
+            {
+                // ToList takes a snapshot, so adding to the cart during the loop does not break
+                // it.
+                foreach (var item in SellItems.ToList())
+                {
+                    subtotal += item.Price;
+                }
+
+                // Prices of included-tax lines already contain their tax, so that tax is taken out
+                // to get the net amount.
+                subtotal -= TaxIncluido();
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+
+            return subtotal;
+        }
+
+        public decimal TaxIncluido()
+        {
+            decimal tax = new decimal();
+
+            try
+            {
+                foreach (var item in SellItems)
+                {
+                    // INCLUIDO = 0
+                    if (item.TypeImpuesto == 0)
+                    {
+                        if (item.Iva > 0)
+                        {
+                            // The rate is built as text. A one-digit Iva gets a leading zero: Iva
+                            // 8 gives 1.08 and 0.08, Iva 16 gives 1.16 and 0.16. Example: Price
+                            // 116 with Iva 16 gives 116 / 1.16 × 0.16 = 16.00.
+                            if (item.Iva.ToString().Length == 1)
+                            {
+                                // Each line is rounded to two decimals before summing, so the
+                                // total tax can differ by cents from taxing the sum.
+                                tax += Math.Round((item.Price / Convert.ToDecimal("1.0" + item.Iva)) * Convert.ToDecimal("0.0" + item.Iva), 2);
+                            }
+                            else
+                            {
+                                tax += Math.Round((item.Price / Convert.ToDecimal("1." + item.Iva)) * Convert.ToDecimal("0." + item.Iva), 2);
+                            }
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                return 0;
+            }
+            return tax;
+        }
+
+        public decimal TaxAgregado()
+        {
+            decimal tax = new decimal();
+
+            try
+            {
+                foreach (var item in SellItems)
+                {
+                    // AGREGADO = 1
+                    if (item.TypeImpuesto == 1)
+                    {
+                        // Se verifica el inm de impuesto
+                        if (item.Iva > 0)
+                        {
+                            // Added tax is charged on top of Price at Iva percent and is not
+                            // rounded here.
+                            tax += Convert.ToDecimal((decimal)(item.Iva / 100) * item.Price);
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                return 0;
+            }
+            return tax;
+        }
+
+        /// <summary>
+        /// Calcula el descuento si este aplica
+        /// </summary>
+        /// <returns></returns>
+        public decimal TaxWithDescuento()
+        {
+            try
+            {
+                // Descuento is applied as a percentage of the tax. Example: tax 16 with Descuento
+                // 10 gives 16 - 1.6 = 14.4.
+                decimal _tax = TaxIncluido() + TaxAgregado();
+                // Se verifica si tiene descuento
+                if (Descuento > 0)
+                {
+                    _tax -= Convert.ToDecimal(_tax / 100 * Descuento);
+                    return _tax;
+                }
+                return _tax;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+                return 0;
+            }
+        }
+
+        #endregion Eventos
+
+        #region Menu
+
+        private void onDelete(object sender, EventArgs e)
+        {
+            var item = (sender as MenuItem).BindingContext as Inventario;
+            if (item != null)
+            {
+                // Only tables with a non-zero status need an admin to remove lines. Counter sales
+                // and free tables do not.
+                if (table != null && table.Status != 0)
+                {
+                    if (!Globals.IsAdmin(Globals.user))
+                    {
+                        DisplayAlert("Restringido", "Tu usuario no tiene permisos paras eliminar articulos.", "OK");
+                        return;
+                    }
+                }
+
+                if (SellItems.Remove(item))
+                {
+                    CurrentTotal = Total();
+                    int units = 1;
+
+                    // The listed catalog entry with the same Id has its Units set back to 1 when
+                    // its cart line is removed.
+                    var _item = Items.Where(x => x.Id == item.Id).FirstOrDefault();
+                    if (_item != null)
+                    {
+                        _item.Units = units;
+                    }
+                }
+            }
+        }
+
+        private async void onCarritoCommand(object sender, ItemTappedEventArgs e)
+        {
+            if (e.Item is Inventario item)
+            {
+                // Lines already sent to the kitchen cannot be edited from the cart.
+                if (item.isPrint)
+                {
+                    await DisplayAlert("Restringido", "Los articulos comandeados no se pueden modificar.", "OK");
+                    return;
+                }
+
+                if (item.TypeUnit == (int)ItemType.combo)
+                {
+                    // The Instance check stops a second dialog being stacked on a fast double tap.
+                    if (ItemMenuDialog.Instance is null)
+                    {
+                        var page = new ItemMenuDialog();
+                        page.item = item;
+                        await PopupNavigation.Instance.PushAsync(page);
+                    }
+                }
+                else
+                {
+                    if (ItemOptionsDialog.Instance is null)
+                    {
+                        var page = new ItemOptionsDialog();
+                        page.item = item;
+                        await PopupNavigation.Instance.PushAsync(page);
+                    }
+                }
+            }
+        }
+
+        public void onBackItemAnotation(object sender, object e)
+        {
+        }
+
+        #endregion Menu
+
+        private bool isOrdering = false;
+
+        /// <summary>
+        /// The flag drops taps that arrive while a save is still running, so a table is not saved
+        /// or navigated twice.
+        /// </summary>
+        private async void onSave(object sender, EventArgs e)
+        {
+            if (!isOrdering)
+            {
+                isOrdering = true;
+                await onSaveTable();
+                isOrdering = false;
+            }
+        }
+
+        private async Task onSaveTable()
+        {
+            if (table != null)
+            {
+                // An empty cart turns the table back into a free table: status 0, no timer, no
+                // user and no notes.
+                if (SellItems.Count == 0)
+                {
+                    table.Items = string.Empty;
+                    table.IsTimer = false;
+                    table.Time = DateTime.Now;
+                    table.Status = 0;
+                    table.UserID = 0;
+                    table.Employee = string.Empty;
+                    table.Anotation = string.Empty;
+                }
+                else
+                {
+                    table.Items = JsonConvert.SerializeObject(SellItems);
+                    table.UserID = Globals.user.ID;
+                    table.IsTimer = true;
+
+                    // Time and status are set only on the first save, so the table keeps the time
+                    // it was opened.
+                    if (table.Status == 0)
+                    {
+                        table.Time = DateTime.Now;
+                        table.Status = 1;
+                    }
+                    CurrentTotal = Total();
+                    table.Employee = Globals.user.Name;
+                    table.Anotation = table.Anotation;
+                    table.Total = CurrentTotal;
+                }
+
+                // The table update is sent before the KDA message, and both go before leaving the
+                // page.
+                Globals.client.SendMessage(WebType.TableUpdate, table);
+                Globals.client.SendMessage(WebType.TableKDA, table);
+                // Mando envocar la ventana principal sin la referencia de TablesPage
+                switch (Globals.Environment)
+                {
+                    // The Clasic environment opens a fresh MainPage without a table. Other
+                    // environments return to the tables view.
+                    case TypeEnvironment.Clasic:
+                        await Navigation.PushAsync(new MainPage());
+                        break;
+
+                    default:
+                        await Navigation.PushAsync(new TablesView());
+                        break;
+                }
+            }
+        }
+
+        private async Task onPrint()
+        {
+            bool answer = await DisplayAlert("Confirmar", "¿Esta seguro que desea imprimir la nota de esta mesa?", "SI", "NO");
+            if (answer)
+            {
+                // The save is not awaited. The short delay gives the update a head start before
+                // the print request goes out for the same table.
+                onSaveTable();
+                await Task.Delay(100);
+                Globals.client.SendMessage(WebType.PrintTable, table);
+            }
+        }
+
+        private async Task onPendientes()
+        {
+            var page = new NotesPendingsPage();
+            await Navigation.PushAsync(page);
+        }
+
+        private async Task onNote()
+        {
+            if (NotePage.Instance is null)
+            {
+                var page = new NotePage(Anotacion);
+                page.CallBack = new EventHandler<object>(onNoteBack);
+
+                await PopupNavigation.Instance.PushAsync(page);
+            }
+        }
+
+        private void onNoteBack(object sender, object e)
+        {
+            if (e != null)
+            {
+                Anotacion = e.ToString();
+            }
+        }
+
+        private async Task onMenu1()
+        {
+            Globals.client.SendMessage(WebType.GetCategories, null);
+        }
+
+        private async Task onMenu2()
+        {
+        }
+
+        private async Task onPrinter()
+        {
+            // Vista de impresoras
+            await Navigation.PushAsync(new PrintersPage());
+        }
+
+        private async Task onCleanSell()
+        {
+            // Clearing a sale always requires an admin, for counter and table sales alike.
+            if (!Globals.IsAdmin(Globals.user))
+            {
+                await DisplayAlert("Restringido", "Tu usuario no tiene permisos para limpiar la mesa.", "OK");
+                return;
+            }
+
+            bool answer = await DisplayAlert("Limpiar Venta", "Esta acción removerá los artículos, anotaciones y cliente agregado de la venta actual, ¿Está seguro que desea limpiar esta venta?", "Si", "No");
+            if (answer)
+            {
+                ClearVenta();
+            }
+        }
+
+        private async Task onExit()
+        {
+            bool answer = await Application.Current.MainPage.DisplayAlert("Confirmación", "¿Desea salir de la venta?", "Si", "No");
+            if (!answer)
+            {
+                return;
+            }
+
+            // Restaurant and Bar return to the tables. Every other environment logs out.
+            switch (Globals.Environment)
+            {
+                case TypeEnvironment.Clasic:
+                    Globals.client.SendMessage(WebType.Logout, null);
+                    break;
+
+                case TypeEnvironment.Restaurant:
+                case TypeEnvironment.Bar:
+                    await Navigation.PushAsync(new TablesView());
+                    break;
+
+                default:
+                    Globals.client.SendMessage(WebType.Logout, null);
+                    break;
+            }
+        }
+
+        private async void onSell(object sender, EventArgs e)
+        {
+            if (SellItems.Count == 0)
+            {
+                await Application.Current.MainPage.DisplayAlert("Carrito", "No hay artículos agregados a la venta.", "Aceptar");
+                return;
+            }
+
+            // The cart is passed as a copy, with totals computed at the moment of payment.
+            await Navigation.PushAsync(new SelectPayPage(SellItems.ToList(), Client, table, CurrentTotal, 0, SubTotal(), TaxWithDescuento(), Anotacion));
+        }
+
+        private async void Note(object sender, EventArgs e)
+        {
+            if (sender is Xamarin.Forms.PancakeView.PancakeView ctrl)
+            {
+                // the animation
+                await ctrl.ScaleTo(1.25, 100);
+                await ctrl.ScaleTo(1, 100);
+            }
+
+            await onNote();
+        }
+
+        private async void UserDelete(object sender, EventArgs e)
+        {
+            if (sender is Xamarin.Forms.PancakeView.PancakeView ctrl)
+            {
+                // the animation
+                await ctrl.ScaleTo(1.25, 100);
+                await ctrl.ScaleTo(1, 100);
+            }
+
+            await onUserDelete();
+        }
+
+        private async void UserSearch(object sender, EventArgs e)
+        {
+            if (sender is Xamarin.Forms.PancakeView.PancakeView ctrl)
+            {
+                // the animation
+                await ctrl.ScaleTo(1.25, 100);
+                await ctrl.ScaleTo(1, 100);
+            }
+
+            await onUserSearch();
+        }
+
+        private async Task onScan()
+        {
+            var scanPage = new ScannerPage();
+            scanPage.ResultReturn = new EventHandler<string>(Scanner_Return);
+
+            await Navigation.PushModalAsync(scanPage);
+        }
+
+        /// <summary>
+        /// The scanned text is sent with the current client, so the server can look the item up and
+        /// price it for that client.
+        /// </summary>
+        private async void Scanner_Return(object sender, string e)
+        {
+            var data = new WebData();
+
+            data.Data.Add(Client);
+            data.Data.Add(e);
+
+            Globals.client.SendMessage(WebType.GetItemScanner, data);
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using Rg.Plugins.Popup;
+using System;
+using System.ComponentModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace CajaAdicional.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MesssageView : ContentView,INotifyPropertyChanged
+    {
+        private Frame _status;
+        private Label _Message;
+        private static int timer = 3;
+        /// <summary>
+        /// Static, so while any instance is showing a message, calls on every instance are ignored.
+        /// </summary>
+        private static bool ret = false;
+
+        public static MesssageView window
+        {
+            get;
+            private set;
+        }
+        public Frame _Status
+        {
+            get { return _status; }
+            set {
+                _status = value;
+                OnPropertyChanged("_Status");
+            }
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+
+            Content.BindingContext = this;
+        }
+        public MesssageView()
+        {
+            InitializeComponent();
+            // Holds the most recently constructed instance.
+            window = this;
+            _Status = Status;
+            _Message = Message;
+        }
+        public void MessageShow(string message ,Color color )
+        {
+            if (!ret)
+            {
+                timer =3;
+                _Status.BackgroundColor = color;
+                _Message.Text = message;
+                _Status.IsVisible = true;
+                ret = true;
+                Device.StartTimer(TimeSpan.FromSeconds(1), onTimer);
+                
+            }
+        }
+
+        bool onTimer()
+        {
+            Device.BeginInvokeOnMainThread(() => {
+                // With timer starting at 3 and one tick per second, ticks one to three count down
+                // to 0 and the fourth tick hides the strip.
+                if (timer == 0)
+                {                  
+                    ret = false;
+                    _Status.IsVisible = false;
+                }
+                if (ret)
+                {
+                    timer--;
+                }    
+           });
+            // The posted block may not have run yet, so this value can still be true on the tick
+            // that hides the strip; the timer stops once a later tick reads false.
+            return ret;
+        }
+    }
+}
