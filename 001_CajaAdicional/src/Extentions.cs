@@ -1,5 +1,4 @@
 using CajaAdicional.Models;
-using CajaAdicional.Services;
 using System;
 using System.Linq;
 using System.Text;

@@ -1,4 +1,3 @@
-using CajaAdicional.Services;
 
 namespace CajaAdicional
 {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using CajaAdicional.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CajaAdicional.Views.MainPage;
+using static CajaAdicional.Views.MainPage;
 
 namespace CajaAdicional.Popups
 {

@@ -1,5 +1,5 @@
 using CajaAdicional.Models;
-using CajaAdicional.Views.MainPage;
+using static CajaAdicional.Views.MainPage;
 using FFImageLoading.Svg.Forms;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

@@ -8,7 +8,6 @@ namespace CajaAdicional.Print
     using System.Threading.Tasks;
     using Models;
     using global::CajaAdicional.Bluetooth;
-    using global::CajaAdicional.Data;
     using global::CajaAdicional.Helpers;
     using Newtonsoft.Json;
     using Application = Xamarin.Forms.Application;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using CajaAdicional.Components;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -9,10 +8,8 @@ using Acr.UserDialogs;
 using CajaAdicional.Socket;
 using CajaAdicional.Models;
 using CajaAdicional.Dictionary;
-using CajaAdicional.Bindings;
 using CajaAdicional.Popups;
 using CajaAdicional.Helpers;
-using CajaAdicional.Settings;
 
 namespace CajaAdicional.Views
 {

@@ -4,13 +4,16 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using CajaAdicional.Dictionary;
 using CajaAdicional.Models;
 using CajaAdicional.Popups;
 using CajaAdicional.Socket;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using FFImageLoading.Svg.Forms;
 using Xamarin.Forms;
+using Xamarin.Forms.PancakeView;
 using Xamarin.Forms.Xaml;
 
 namespace CajaAdicional.Views
@@ -1001,6 +1004,799 @@ namespace CajaAdicional.Views
             data.Data.Add(e);
 
             Globals.client.SendMessage(WebType.GetItemScanner, data);
+        }
+
+        private async void UserAdd(object sender, System.EventArgs e)
+        {
+            if (sender is PancakeView ctrl)
+            {
+                // The button grows then shrinks back before the add-customer action runs.
+                await ctrl.ScaleTo(1.25, 100);
+                await ctrl.ScaleTo(1.0, 100);
+            }
+
+            await onUserAdd();
+        }
+
+        private void onItemsAppearing(object sender, ItemVisibilityEventArgs e)
+        {
+            // An empty list has no last item to compare against, and a load in progress must not
+            // trigger another request.
+            if (isLoading || Items.Count == 0) return;
+
+            if (e.Item == Items[Items.Count - 1])
+            {
+                LoadItems();
+            }
+        }
+
+        async Task LoadItems() 
+        {
+            isLoading = true;
+
+            // The isLoading flag stays set for two seconds before the request goes out, so further
+            // appearing events during that window cannot queue duplicate requests for the same
+            // page.
+            Device.StartTimer(TimeSpan.FromSeconds(2), () => 
+            {
+                WebData data = new WebData();
+                data.Data.Add(categorie);
+                // Items.Count is sent as the offset, so the server returns items after those
+                // already loaded in this category.
+                data.Data.Add(Items.Count);
+                Globals.client.SendMessage(WebType.GetMoreInventary, data);
+
+                isLoading = false;
+
+                // Returning false runs the timer callback once instead of repeating it every two
+                // seconds.
+                return false;
+            });
+        }
+
+        public void ClearVenta()
+        {
+            Client = Globals.ClientDefault();
+            SellItems.Clear();
+            CurrentTotal = Total();
+            Anotacion = string.Empty;
+        }
+
+        public void onBackItemUnits(object sender, object e)
+        {
+        }
+
+        public void onBackItemVariable(object sender, Inventario e)
+        {
+            var item = SellItems.Where(x => x == e)?.FirstOrDefault();
+            if (item != null)
+            {
+                item.Items = e.Items;
+                item.Price = e.Price;
+                // Real_Price is reset to the new price so later totals use the updated value.
+                item.Real_Price = item.Price;
+            }
+            CurrentTotal = Total();
+        }
+
+        void InitializeComponent()
+        {
+            var boldFont = CreateFont("SFProDisplay-Bold.ttf#SF Pro Display", "/Assets/SFProDisplay-Bold.ttf#SF Pro Display", "SFProDisplay-Bold");
+            var mediumFont = CreateFont("SFProDisplay-Medium.ttf#SF Pro Display", "/Assets/SFProDisplay-Medium.ttf#SF Pro Display", "SFProDisplay-Medium");
+            var regularFont = CreateFont("SFProDisplay-Regular.ttf#SF Pro Display", "/Assets/SFProDisplay-Regular.ttf#SF Pro Display", "SFProDisplay-Regular");
+            var semiboldFont = CreateFont("SFProDisplay-Semibold.ttf#SF Pro Display", "/Assets/SFProDisplay-Semibold.ttf#SF Pro Display", "SFProDisplay-Semibold");
+            var lightFont = CreateFont("SFProDisplay-Light.ttf#SF Pro Display", "/Assets/SFProDisplay-Light.ttf#SF Pro Display", "SFProDisplay-Light");
+            var ultralightFont = CreateFont("SFProDisplay-Ultralight.ttf#SF Pro Display", "/Assets/SFProDisplay-Ultralight.ttf#SF Pro Display", "SFProDisplay-Ultralight");
+
+            Resources = new ResourceDictionary
+            {
+                { "BoldFont", boldFont },
+                { "MediumFont", mediumFont },
+                { "RegularFont", regularFont },
+                { "SemiboldFont", semiboldFont },
+                { "LightFont", lightFont },
+                { "UltralightFont", ultralightFont },
+                { "ColorHexConvert", new ColorHexConvert() },
+                { "ArticleUnitsConvert", new ArticleUnitsConvert() },
+                { "ArticleSellUnitsConvert", new ArticleSellUnitsConvert() },
+                { "ItemPriceConvert", new ItemPriceConvert() },
+                { "ComboToVisibleConvert", new ComboToVisibleConvert() },
+                { "ComboToItemsConvert", new ComboToItemsConvert() },
+                { "ItemPrintBorderColorToConvert", new ItemPrintBorderColorToConvert() },
+                { "SellItemPriceConvert", new SellItemPriceConvert() }
+            };
+
+            SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
+            Title = "Nueva Venta";
+            NavigationPage.SetHasBackButton(this, false);
+
+            var printItem = new ToolbarItem { Icon = "images/toolbar/toolbar_printer.png", Priority = 0, Order = ToolbarItemOrder.Primary };
+            printItem.SetBinding(MenuItem.CommandProperty, "onPrintCommand");
+            ToolbarItems.Add(printItem);
+
+            var scanItem = new ToolbarItem { Icon = "images/toolbar/toolbar_camera.png", Priority = 0, Order = ToolbarItemOrder.Primary };
+            scanItem.SetBinding(MenuItem.CommandProperty, "onScanItemCommand");
+            ToolbarItems.Add(scanItem);
+
+            var reloadItem = new ToolbarItem { Text = "Recargar", Priority = 0, Order = ToolbarItemOrder.Secondary };
+            reloadItem.SetBinding(MenuItem.CommandProperty, "onMenu1Command");
+            ToolbarItems.Add(reloadItem);
+
+            var printersItem = new ToolbarItem { Text = "Impresoras", Priority = 0, Order = ToolbarItemOrder.Secondary };
+            printersItem.SetBinding(MenuItem.CommandProperty, "onPrinterCommand");
+            ToolbarItems.Add(printersItem);
+
+            var pendingItem = new ToolbarItem { Text = "Pendientes", Priority = 0, Order = ToolbarItemOrder.Secondary };
+            pendingItem.SetBinding(MenuItem.CommandProperty, "onPendientesCommand");
+            ToolbarItems.Add(pendingItem);
+
+            var cleanItem = new ToolbarItem { Text = "Limpiar Venta", Priority = 0, Order = ToolbarItemOrder.Secondary };
+            cleanItem.SetBinding(MenuItem.CommandProperty, "onCleanSellCommand");
+            ToolbarItems.Add(cleanItem);
+
+            var exitItem = new ToolbarItem { Text = "Salir", Priority = 5, Order = ToolbarItemOrder.Secondary };
+            exitItem.SetBinding(MenuItem.CommandProperty, "onExitCommand");
+            ToolbarItems.Add(exitItem);
+
+            var mainGrid = new Grid { BackgroundColor = Color.FromHex("#F2F1F6"), RowSpacing = 0, ColumnSpacing = 0 };
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+            mainGrid.Children.Add(new MesssageView());
+
+            var employeeGrid = new Grid { RowSpacing = 0, ColumnSpacing = 0, BackgroundColor = Colors.Main2, HeightRequest = 20 };
+            employeeGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100) });
+            employeeGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            employeeGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            var employeeCaption = new Label
+            {
+                Margin = new Thickness(5, 0, 0, 0),
+                Text = "Empleado:",
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.Start,
+                FontAttributes = FontAttributes.Bold,
+                FontFamily = mediumFont,
+                FontSize = 14,
+                TextColor = Color.White
+            };
+            employeeGrid.Children.Add(employeeCaption, 0, 0);
+
+            var employeeName = new Label
+            {
+                Margin = new Thickness(5, 0, 0, 0),
+                FontFamily = mediumFont,
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.Start,
+                TextColor = Color.White,
+                FontSize = 14
+            };
+            employeeName.SetBinding(Label.TextProperty, "Employed");
+            employeeGrid.Children.Add(employeeName, 1, 0);
+
+            var noteLabel = new Label
+            {
+                Margin = new Thickness(0, 0, 5, 0),
+                FontFamily = semiboldFont,
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.End,
+                TextColor = Color.White,
+                FontSize = 14
+            };
+            noteLabel.SetBinding(Label.TextProperty, "CurrentNote");
+            employeeGrid.Children.Add(noteLabel, 2, 0);
+
+            mainGrid.Children.Add(employeeGrid, 0, 1);
+
+            var contentGrid = new Grid { Margin = new Thickness(0, 1, 0, 1), RowSpacing = 0, ColumnSpacing = 0 };
+            contentGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            contentGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            contentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5, GridUnitType.Star) });
+            contentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5, GridUnitType.Star) });
+
+            var catalogGrid = new Grid { RowSpacing = 0, ColumnSpacing = 0 };
+            catalogGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+
+            Categorias = new ListView(ListViewCachingStrategy.RecycleElement)
+            {
+                BackgroundColor = Color.FromHex("#F2F1F6"),
+                IsGroupingEnabled = false,
+                RowHeight = 60,
+                IsPullToRefreshEnabled = false,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HasUnevenRows = true,
+                SeparatorVisibility = SeparatorVisibility.None,
+                SeparatorColor = Color.Transparent,
+                SelectionMode = ListViewSelectionMode.None,
+                ItemTemplate = CreateCategoriaTemplate()
+            };
+            Categorias.ItemTapped += onCategoryCommand;
+            catalogGrid.Children.Add(Categorias, 0, 0);
+
+            ItemsContent = new Grid
+            {
+                IsVisible = false,
+                RowSpacing = 0,
+                ColumnSpacing = 0,
+                Margin = new Thickness(0),
+                Padding = new Thickness(0)
+            };
+            ItemsContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            ItemsContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+
+            var backButton = new Button
+            {
+                Margin = new Thickness(2),
+                CornerRadius = 5,
+                Text = "Regresar",
+                HeightRequest = 42,
+                FontSize = 16,
+                FontFamily = semiboldFont,
+                TextColor = Color.White,
+                BackgroundColor = Color.FromHex("#FF3B30"),
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            backButton.Clicked += onItemBack;
+            ItemsContent.Children.Add(backButton, 0, 0);
+
+            Articulos = new ListView(ListViewCachingStrategy.RecycleElement)
+            {
+                BackgroundColor = Color.FromHex("#F2F1F6"),
+                IsGroupingEnabled = false,
+                RowHeight = 60,
+                IsPullToRefreshEnabled = false,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HasUnevenRows = true,
+                SeparatorVisibility = SeparatorVisibility.None,
+                SeparatorColor = Color.Transparent,
+                SelectionMode = ListViewSelectionMode.None,
+                ItemTemplate = new DataTemplate(LoadArticleTemplate)
+            };
+            Articulos.ItemAppearing += onItemsAppearing;
+            Articulos.ItemTapped += onItemCommand;
+            ItemsContent.Children.Add(Articulos, 0, 1);
+
+            catalogGrid.Children.Add(ItemsContent, 0, 0);
+            contentGrid.Children.Add(catalogGrid, 1, 0);
+
+            var cartGrid = new Grid { RowSpacing = 0, ColumnSpacing = 0 };
+            cartGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+
+            var cartFrame = new PancakeView
+            {
+                Margin = new Thickness(2),
+                Padding = new Thickness(0),
+                BackgroundColor = Color.White,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                CornerRadius = 8
+            };
+
+            Carrito = new ListView(ListViewCachingStrategy.RecycleElement)
+            {
+                BackgroundColor = Color.Transparent,
+                IsGroupingEnabled = false,
+                IsPullToRefreshEnabled = false,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HasUnevenRows = true,
+                SeparatorVisibility = SeparatorVisibility.None,
+                SeparatorColor = Color.FromHex("#CCCBD0"),
+                SelectionMode = ListViewSelectionMode.None,
+                ItemTemplate = new DataTemplate(CreateItemCell)
+            };
+            Carrito.ItemTapped += onCarritoCommand;
+            cartFrame.Content = Carrito;
+
+            cartGrid.Children.Add(cartFrame, 0, 0);
+            contentGrid.Children.Add(cartGrid, 0, 0);
+
+            mainGrid.Children.Add(contentGrid, 0, 2);
+
+            var footerGrid = new Grid { RowSpacing = 0, ColumnSpacing = 0, Margin = new Thickness(0), Padding = new Thickness(0) };
+            footerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            footerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100) });
+
+            var summaryGrid = new Grid { RowSpacing = 0, ColumnSpacing = 0, Margin = new Thickness(0), Padding = new Thickness(0) };
+            summaryGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            summaryGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            summaryGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            summaryGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+            var actionsFrame = new PancakeView
+            {
+                Margin = new Thickness(0),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Padding = new Thickness(0),
+                CornerRadius = 5
+            };
+
+            var actionsGrid = new Grid { Padding = new Thickness(0), BackgroundColor = Color.White };
+            actionsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            actionsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            actionsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            actionsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            actionsGrid.Children.Add(CreateActionButton("svg/svg_user_add.svg", UserAdd), 0, 0);
+            actionsGrid.Children.Add(CreateActionButton("svg/svg_user_search.svg", UserSearch), 1, 0);
+            actionsGrid.Children.Add(CreateActionButton("svg/svg_user_del.svg", UserDelete), 2, 0);
+            actionsGrid.Children.Add(CreateActionButton("svg/svg_note.svg", Note), 3, 0);
+
+            actionsFrame.Content = actionsGrid;
+            summaryGrid.Children.Add(actionsFrame, 0, 0);
+
+            var clientFrame = new PancakeView
+            {
+                Margin = new Thickness(1),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Padding = new Thickness(0),
+                CornerRadius = 5
+            };
+
+            var clientGrid = new Grid { BackgroundColor = Color.White, HeightRequest = 32 };
+            clientGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            var clientLabel = new Label
+            {
+                Margin = new Thickness(5, 0, 0, 0),
+                TextColor = Color.Black,
+                FontSize = 14,
+                FontFamily = regularFont,
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                HorizontalTextAlignment = TextAlignment.Start
+            };
+            clientLabel.SetBinding(Label.TextProperty, "Client.Name");
+            clientGrid.Children.Add(clientLabel, 0, 0);
+
+            clientFrame.Content = clientGrid;
+            summaryGrid.Children.Add(clientFrame, 0, 1);
+
+            var totalFrame = new PancakeView
+            {
+                IsClippedToBounds = true,
+                Margin = new Thickness(2),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Padding = new Thickness(0),
+                CornerRadius = 5
+            };
+
+            var totalContainer = new Grid { BackgroundColor = Color.White, HeightRequest = 32 };
+
+            var totalGrid = new Grid();
+            totalGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
+            totalGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            var totalCaption = new Label
+            {
+                Margin = new Thickness(10, 0, 5, 0),
+                Text = "Total",
+                TextColor = Color.Black,
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.Start,
+                FontFamily = boldFont,
+                FontSize = 16
+            };
+            totalGrid.Children.Add(totalCaption, 0, 0);
+
+            var totalValue = new Label
+            {
+                Margin = new Thickness(0, 0, 5, 0),
+                TextColor = Color.Red,
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                FontFamily = boldFont,
+                FontSize = 18
+            };
+            totalValue.SetBinding(Label.TextProperty, "CurrentTotal", stringFormat: "{0:C}");
+            totalGrid.Children.Add(totalValue, 1, 0);
+
+            totalContainer.Children.Add(totalGrid);
+            totalFrame.Content = totalContainer;
+            summaryGrid.Children.Add(totalFrame, 0, 2);
+
+            footerGrid.Children.Add(summaryGrid, 0, 0);
+
+            var buttonsGrid = new Grid { ColumnSpacing = 0, RowSpacing = 0, Margin = new Thickness(0) };
+            var orderRow = new RowDefinition();
+            orderRow.SetBinding(RowDefinition.HeightProperty, "RowHeight");
+            buttonsGrid.RowDefinitions.Add(orderRow);
+            var chargeRow = new RowDefinition();
+            chargeRow.SetBinding(RowDefinition.HeightProperty, "RowHeight2");
+            buttonsGrid.RowDefinitions.Add(chargeRow);
+
+            var orderButton = new Button
+            {
+                Margin = new Thickness(1),
+                Padding = new Thickness(0),
+                CornerRadius = 5,
+                Text = "Ordenar",
+                FontAttributes = FontAttributes.Bold,
+                TextColor = Color.White,
+                BackgroundColor = Color.FromHex("#21B584"),
+                FontFamily = semiboldFont,
+                FontSize = 16,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            orderButton.Clicked += onSave;
+            buttonsGrid.Children.Add(orderButton, 0, 0);
+
+            var chargeButton = new Button
+            {
+                Margin = new Thickness(1),
+                Padding = new Thickness(0),
+                CornerRadius = 5,
+                Text = "Cobrar",
+                FontAttributes = FontAttributes.Bold,
+                TextColor = Color.White,
+                BackgroundColor = Color.FromHex("#383838"),
+                FontFamily = semiboldFont,
+                FontSize = 16,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            chargeButton.Clicked += onSell;
+            buttonsGrid.Children.Add(chargeButton, 0, 1);
+
+            footerGrid.Children.Add(buttonsGrid, 1, 0);
+
+            mainGrid.Children.Add(footerGrid, 0, 3);
+
+            Main = this;
+            Content = mainGrid;
+        }
+
+        /// <summary>
+        /// This picks the font string per platform: Android and UWP take a file#family path and iOS
+        /// takes the font name. Platforms not listed get no value.
+        /// </summary>
+        static OnPlatform<string> CreateFont(string android, string uwp, string ios)
+        {
+            var font = new OnPlatform<string>();
+            font.Platforms.Add(new On { Platform = new List<string> { Device.Android }, Value = android });
+            font.Platforms.Add(new On { Platform = new List<string> { Device.UWP }, Value = uwp });
+            font.Platforms.Add(new On { Platform = new List<string> { Device.iOS }, Value = ios });
+            return font;
+        }
+
+        static PancakeView CreateActionButton(string icon, EventHandler tapped)
+        {
+            var button = new PancakeView
+            {
+                BackgroundColor = Color.FromHex("#383838"),
+                Margin = new Thickness(5),
+                Padding = new Thickness(0),
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                HeightRequest = 48,
+                WidthRequest = 48,
+                CornerRadius = 24,
+                Shadow = new DropShadow { Color = Color.Black, Offset = new Point(0.5, 0.5) },
+                Border = new Border { Color = Color.FromHex("#262626"), Thickness = 1 },
+                Content = new SvgCachedImage
+                {
+                    Source = icon,
+                    Margin = new Thickness(2),
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                    Aspect = Aspect.AspectFill,
+                    HeightRequest = 32,
+                    WidthRequest = 32
+                }
+            };
+
+            // PancakeView has no click event, so a tap recognizer stands in for the button click.
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += tapped;
+            button.GestureRecognizers.Add(tap);
+
+            return button;
+        }
+
+        private DataTemplate CreateCategoriaTemplate()
+        {
+            // The factory runs once per cell the list creates, so each tile gets its own label,
+            // grid and PancakeView; the FindResource lookups are repeated per cell.
+            return new DataTemplate(() =>
+            {
+                var nombre = new Label
+                {
+                    TextColor = Color.White,
+                    FontFamily = (OnPlatform<string>)FindResource("SemiboldFont"),
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                    FontSize = 16
+                };
+                nombre.SetBinding(Label.TextProperty, "Name");
+
+                var contenido = new Grid
+                {
+                    Margin = 0,
+                    Padding = 0,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                contenido.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                contenido.Children.Add(nombre);
+
+                var fondo = new PancakeView
+                {
+                    Margin = 2,
+                    Padding = 0,
+                    HeightRequest = 45,
+                    CornerRadius = 8,
+                    Content = contenido
+                };
+                // Background follows the item's hex Color string through the ColorHexConvert
+                // resource; a missing key throws when the cell is built, not when the page loads.
+                fondo.SetBinding(VisualElement.BackgroundColorProperty,
+                    new Binding("Color", converter: (IValueConverter)FindResource("ColorHexConvert")));
+
+                return new ViewCell { View = fondo };
+            });
+        }
+
+        /// <summary>
+        /// Builds the row template for one sale item. Every binding path ("isPrint", "isPromo",
+        /// "Items", "Units", "Price", "Description") is resolved against the row's binding context,
+        /// so renaming a property on the item model silently blanks that part of the row.
+        /// </summary>
+        private ViewCell CreateItemCell()
+        {
+            var cell = new ViewCell();
+
+            var deleteItem = new MenuItem
+            {
+                Text = "Eliminar",
+                IsDestructive = true
+            };
+            // The handler receives the MenuItem as sender; the row's item is reached through the
+            // menu item's binding context, which the cell supplies.
+            deleteItem.Clicked += onDelete;
+            cell.ContextActions.Add(deleteItem);
+
+            var border = new Border { Thickness = 1 };
+            // The converter is fetched once when the cell is built; if the resource is missing,
+            // the binding runs without a converter and the raw isPrint value goes to a Color
+            // property.
+            border.SetBinding(Border.ColorProperty, new Binding("isPrint", converter: (IValueConverter)FindResource("ItemPrintBorderColorToConvert")));
+
+            var card = new PancakeView
+            {
+                Margin = new Thickness(2),
+                Padding = new Thickness(0),
+                BackgroundColor = Color.White,
+                MinimumHeightRequest = 55,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                CornerRadius = new CornerRadius(0),
+                Border = border
+            };
+
+            var mainGrid = new Grid
+            {
+                Margin = new Thickness(0),
+                Padding = new Thickness(0),
+                VerticalOptions = LayoutOptions.Center,
+                RowSpacing = 0,
+                ColumnSpacing = 0
+            };
+            // Column 0 sizes to the promo strip (5 wide when shown, nothing when hidden), so the
+            // content column takes all the remaining width either way.
+            mainGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            mainGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+            var promoMark = new PancakeView
+            {
+                WidthRequest = 5,
+                CornerRadius = new CornerRadius(0, 5, 5, 0),
+                Background = new SolidColorBrush(Color.Orange)
+            };
+            Grid.SetColumn(promoMark, 0);
+            // Hiding the strip collapses the Auto column, so non-promo rows start their text flush
+            // at the left edge.
+            promoMark.SetBinding(VisualElement.IsVisibleProperty, new Binding("isPromo"));
+            mainGrid.Children.Add(promoMark);
+
+            var contentGrid = new Grid();
+            Grid.SetColumn(contentGrid, 1);
+            // The description takes the flexible row and the units/price line sits in an Auto row
+            // beneath it, keeping the amounts at the bottom of the card.
+            contentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            contentGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+            var descriptionGrid = new Grid
+            {
+                Margin = new Thickness(0),
+                Padding = new Thickness(0),
+                RowSpacing = 0,
+                ColumnSpacing = 0
+            };
+            Grid.SetRow(descriptionGrid, 0);
+            Grid.SetColumn(descriptionGrid, 0);
+            descriptionGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            descriptionGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+            var descriptionLabel = new Label
+            {
+                Margin = new Thickness(5, 0, 0, 0),
+                FontSize = 14,
+                TextColor = Color.Black,
+                FontFamily = (OnPlatform<string>)FindResource("RegularFont"),
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.Center
+            };
+            Grid.SetRow(descriptionLabel, 0);
+            descriptionLabel.SetBinding(Label.TextProperty, new Binding("Description"));
+            descriptionGrid.Children.Add(descriptionLabel);
+
+            var comboLabel = new Label
+            {
+                Margin = new Thickness(10, 0, 0, 0),
+                TextColor = Color.Black,
+                FontAttributes = FontAttributes.Bold,
+                VerticalOptions = LayoutOptions.StartAndExpand,
+                HorizontalOptions = LayoutOptions.StartAndExpand,
+                LineBreakMode = LineBreakMode.CharacterWrap,
+                FontSize = 14
+            };
+            Grid.SetRow(comboLabel, 1);
+            // Visibility and text come from the same "Items" value through two converters; both
+            // must agree on which items count as a combo, or an empty bold label can take up a
+            // row.
+            comboLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("Items", converter: (IValueConverter)FindResource("ComboToVisibleConvert")));
+            comboLabel.SetBinding(Label.TextProperty, new Binding("Items", converter: (IValueConverter)FindResource("ComboToItemsConvert")));
+            descriptionGrid.Children.Add(comboLabel);
+
+            contentGrid.Children.Add(descriptionGrid);
+
+            var amountGrid = new Grid
+            {
+                Margin = new Thickness(0),
+                Padding = new Thickness(0),
+                RowSpacing = 0,
+                ColumnSpacing = 0
+            };
+            Grid.SetRow(amountGrid, 1);
+            Grid.SetColumn(amountGrid, 0);
+            amountGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            amountGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+            var txtcUnits = new Label
+            {
+                StyleId = "TxtcUnits",
+                Margin = new Thickness(5, 0, 0, 0),
+                FontSize = 15,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                HorizontalTextAlignment = TextAlignment.Start,
+                VerticalOptions = LayoutOptions.Center,
+                TextColor = Color.Black,
+                FontFamily = (OnPlatform<string>)FindResource("SemiboldFont"),
+                LineBreakMode = LineBreakMode.NoWrap
+            };
+            Grid.SetRow(txtcUnits, 0);
+            Grid.SetColumn(txtcUnits, 0);
+            // The label itself is passed as the converter parameter, so the converter can act on
+            // the label it is formatting.
+            txtcUnits.SetBinding(Label.TextProperty, new Binding("Units", converter: (IValueConverter)FindResource("ArticleSellUnitsConvert"), converterParameter: txtcUnits));
+            amountGrid.Children.Add(txtcUnits);
+
+            var priceLabel = new Label
+            {
+                Margin = new Thickness(0, 0, 5, 0),
+                TextColor = Color.FromHex("#FF3B30"),
+                FontSize = 14,
+                FontFamily = (OnPlatform<string>)FindResource("SemiboldFont"),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                HorizontalTextAlignment = TextAlignment.End,
+                VerticalOptions = LayoutOptions.Center
+            };
+            Grid.SetRow(priceLabel, 0);
+            Grid.SetColumn(priceLabel, 1);
+            // "{0:C}" formats with the current culture's currency; for example, 12.5 prints as
+            // "$12.50" under en-US.
+            priceLabel.SetBinding(Label.TextProperty, new Binding("Price", stringFormat: "{0:C}"));
+            amountGrid.Children.Add(priceLabel);
+
+            contentGrid.Children.Add(amountGrid);
+            mainGrid.Children.Add(contentGrid);
+
+            card.Content = mainGrid;
+            // The card is set as the cell's view last, after the whole tree is assembled.
+            cell.View = card;
+            return cell;
+        }
+
+        /// <summary>
+        /// Looks up the page's own resources first, then the application's, so a page-level entry
+        /// with the same key takes precedence. Returns null when neither has the key, and the casts
+        /// at the call sites pass that null on instead of throwing.
+        /// </summary>
+        private object FindResource(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+                return value;
+            if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
+                return value;
+            return null;
+        }
+
+        private ListView Categorias, Articulos, Carrito;
+        private Grid ItemsContent;
+        private MainPage Main;
+
+        /// <summary>
+        /// The catalogue row: description above, units and the client's price below.
+        /// </summary>
+        private ViewCell LoadArticleTemplate()
+        {
+            var grid = new Grid { Padding = new Thickness(0), Margin = new Thickness(0), VerticalOptions = LayoutOptions.FillAndExpand, RowSpacing = 0, ColumnSpacing = 0 };
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            var descriptionLabel = new Label
+            {
+                FontSize = 14,
+                Margin = new Thickness(5, 0, 0, 0),
+                LineBreakMode = LineBreakMode.WordWrap,
+                FontFamily = (OnPlatform<string>)FindResource("RegularFont"),
+                TextColor = Color.Black,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                HorizontalTextAlignment = TextAlignment.Start,
+                VerticalOptions = LayoutOptions.Center
+            };
+            descriptionLabel.SetBinding(Label.TextProperty, new Binding("Description"));
+            grid.Children.Add(descriptionLabel, 0, 2, 0, 1);
+
+            var unitsLabel = new Label
+            {
+                Margin = new Thickness(10, 0, 0, 0),
+                LineBreakMode = LineBreakMode.NoWrap,
+                FontFamily = (OnPlatform<string>)FindResource("SemiboldFont"),
+                TextColor = Color.Black,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                HorizontalTextAlignment = TextAlignment.Start,
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = 15
+            };
+            unitsLabel.SetBinding(Label.TextProperty, new Binding("Units", converter: (IValueConverter)FindResource("ArticleUnitsConvert"), converterParameter: unitsLabel));
+            grid.Children.Add(unitsLabel, 0, 1);
+
+            var priceLabel = new Label
+            {
+                Margin = new Thickness(0, 0, 10, 0),
+                TextColor = Color.FromHex("#FF3B30"),
+                FontFamily = (OnPlatform<string>)FindResource("SemiboldFont"),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                VerticalTextAlignment = TextAlignment.Center,
+                HorizontalTextAlignment = TextAlignment.End,
+                FontSize = 14
+            };
+            priceLabel.SetBinding(Label.TextProperty, new MultiBinding
+            {
+                Converter = (IMultiValueConverter)FindResource("SellItemPriceConvert"),
+                Bindings = { new Binding("Client", source: this), new Binding("Price"), new Binding("Price2"), new Binding("Price3"), new Binding("TypeUnit") }
+            });
+            grid.Children.Add(priceLabel, 1, 1);
+
+            var card = new PancakeView
+            {
+                Padding = new Thickness(0),
+                Margin = new Thickness(2),
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HeightRequest = 54,
+                BackgroundColor = Color.White,
+                CornerRadius = new CornerRadius(0),
+                Content = grid
+            };
+            return new ViewCell { View = card };
         }
     }
 }

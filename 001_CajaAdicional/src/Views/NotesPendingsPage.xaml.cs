@@ -1,4 +1,3 @@
-using CajaAdicional.Lib;
 using CajaAdicional.Models;
 using CajaAdicional.Socket;
 using System;

@@ -1,7 +1,6 @@
 using CajaAdicional.Models;
 using Newtonsoft.Json;
 using Plugin.DeviceInfo;
-using Services;
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
@@ -56,7 +55,7 @@ namespace CajaAdicional.Views
         async void onNewSell(object sender, EventArgs e)
         {
             // Kiosco mode starts the next sale on the quick-sale screen; other modes go to tables.
-            if (Globals.Environment == AppEnvironment.Kiosco)
+            if (Globals.Environment == TypeEnvironment.Clasic)
             {
                 await Navigation.PushAsync(new MainPage(null));
             }

@@ -81,7 +81,7 @@ namespace CajaAdicional.Views
             if (!result) return;
             // Only the logout request is sent here; leaving this page is left to whatever handles
             // the server's reply.
-            Globals.client.SendMessage(WebType.Logout);
+            Globals.client.SendMessage(WebType.Logout, null);
         }
 
         public ObservableCollection<Tables> Items = new ObservableCollection<Tables>();

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using CajaAdicional.Start;
+using Xamarin.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CajaAdicional.Tests
+{
+    /// <summary>
+    /// One run of the app as the start program runs it, with its own settings file and printer
+    /// folder in a temporary directory.
+    /// </summary>
+    public sealed class Session : IDisposable
+    {
+        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "caja-" + Guid.NewGuid().ToString("N"));
+        public AppHost Host { get; private set; }
+
+        public Session()
+        {
+            Directory.CreateDirectory(Folder);
+            Environment.SetEnvironmentVariable("CAJA_SETTINGS", Path.Combine(Folder, "settings.json"));
+            Environment.SetEnvironmentVariable("CAJA_PRINTER_DIR", Path.Combine(Folder, "paper"));
+            Plugin.Permissions.CrossPermissions.Current.Answers.Clear();
+            Plugin.Permissions.CrossPermissions.Current.Statuses.Clear();
+        }
+
+        public Session Start()
+        {
+            Host = AppHost.Start();
+            return this;
+        }
+
+        /// <summary>The page in front: the top popup, else the top modal, else the navigation's page.</summary>
+        public Task<Page> Front() => Host.Run(() =>
+        {
+            var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
+            if (popups.Count > 0) return popups[popups.Count - 1];
+            var main = Host.App.MainPage;
+            return main.Navigation.ModalStack.LastOrDefault() ?? ((NavigationPage)main).CurrentPage;
+        });
+
+        public void Dispose()
+        {
+            Host?.Dispose();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+
+        /// <summary>Every element below root, in the logical tree (what the page shows).</summary>
+        public static IEnumerable<Element> All(Element root)
+        {
+            yield return root;
+            foreach (var child in ((IElementController)root).LogicalChildren)
+                foreach (var e in All(child))
+                    yield return e;
+        }
+
+        public static IEnumerable<T> All<T>(Element root) => All(root).OfType<T>();
+    }
+}
