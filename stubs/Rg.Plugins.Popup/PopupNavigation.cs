@@ -1,5 +1,6 @@
 // Stand-in for Rg.Plugins.Popup: PopupNavigation, a stack of popups over Application.Current.MainPage.
-// Push parents the page to the main page and raises its appearing; pop raises its disappearing.
+// Push parents the page to the main page, shows it (its alerts go out) and raises its appearing;
+// pop raises its disappearing.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
@@ -18,6 +19,7 @@ namespace Rg.Plugins.Popup.Services
         public Task PushAsync(PopupPage page, bool animate = true)
         {
             page.Parent = Application.Current.MainPage;
+            page.IsPlatformEnabled = true;
             stack.Add(page);
             page.SendAppearing();
             return Task.CompletedTask;

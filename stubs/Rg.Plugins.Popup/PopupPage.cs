@@ -14,13 +14,5 @@ namespace Rg.Plugins.Popup.Pages
             get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty);
             set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
         }
-
-        // What the platform calls when the shaded background around the top popup is tapped.
-        public void SendBackgroundClicked()
-        {
-            var stack = PopupNavigation.Instance.PopupStack;
-            if (CloseWhenBackgroundIsClicked && stack.Count > 0 && stack[stack.Count - 1] == this)
-                PopupNavigation.Instance.PopAsync();
-        }
     }
 }

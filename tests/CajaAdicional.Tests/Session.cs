@@ -18,6 +18,7 @@ namespace CajaAdicional.Tests
     {
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), "caja-" + Guid.NewGuid().ToString("N"));
         public AppHost Host { get; private set; }
+        public PosServer.Server Server { get; private set; }
 
         public Session()
         {
@@ -28,24 +29,60 @@ namespace CajaAdicional.Tests
             Plugin.Permissions.CrossPermissions.Current.Statuses.Clear();
         }
 
+        /// <summary>Starts the POS server replacement on 127.0.0.1 from its seed, and saves its address.</summary>
+        public Session WithServer()
+        {
+            Server = PosServer.Server.Start(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            Helpers.Settings.Address = "127.0.0.1";
+            return this;
+        }
+
         public Session Start()
         {
             Host = AppHost.Start();
             return this;
         }
 
+        /// <summary>Waits until the page in front is a T, and gives it.</summary>
+        public async Task<T> Shows<T>() where T : Page
+        {
+            await Host.WaitFor(() => FrontPage() is T, typeof(T).Name);
+            return (T)await Front();
+        }
+
+        /// <summary>On the login page: waits for the connection, types the code and presses "Iniciar Sesión".</summary>
+        public async Task Login(string code)
+        {
+            var login = await Shows<Views.LoginPage>();
+            await Host.WaitFor(() => Globals.client.IsConnected, "the connection to the server");
+            await Host.Run(() =>
+            {
+                All<Controls.BorderlessEntry>(login).Single().Text = code;
+                All<Button>(login).Single(b => b.Text == "Iniciar Sesión").SendClicked();
+            });
+        }
+
+        /// <summary>What the server holds, read under its lock.</summary>
+        public T Stored<T>(Func<PosServer.State, T> read)
+        {
+            lock (Server.State) return read(Server.State);
+        }
+
         /// <summary>The page in front: the top popup, else the top modal, else the navigation's page.</summary>
-        public Task<Page> Front() => Host.Run(() =>
+        public Task<Page> Front() => Host.Run(FrontPage);
+
+        Page FrontPage()
         {
             var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
             if (popups.Count > 0) return popups[popups.Count - 1];
             var main = Host.App.MainPage;
             return main.Navigation.ModalStack.LastOrDefault() ?? ((NavigationPage)main).CurrentPage;
-        });
+        }
 
         public void Dispose()
         {
             Host?.Dispose();
+            Server?.Stop();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
 
