@@ -62,6 +62,27 @@ namespace CajaAdicional.Tests
             });
         }
 
+        /// <summary>Logs in with the code and waits for the sale screen.</summary>
+        public async Task<Views.MainPage> LoginToSale(string code = "1234")
+        {
+            await Login(code);
+            return await Shows<Views.MainPage>();
+        }
+
+        /// <summary>A touch on a view: a button's click, or the tap of its gesture recognizer.</summary>
+        public Task Tap(View view) => Host.Run(() =>
+        {
+            if (view is Button button) button.SendClicked();
+            else view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+        });
+
+        /// <summary>A touch on the row of a list that shows the item.</summary>
+        public Task TapRow(ListView list, object item) => Host.Run(() =>
+            list.NotifyRowTapped(list.ItemsSource.Cast<object>().ToList().IndexOf(item), null));
+
+        /// <summary>The button with that text on a page.</summary>
+        public static Button ButtonOf(Element root, string text) => All<Button>(root).Single(b => b.Text == text);
+
         /// <summary>What the server holds, read under its lock.</summary>
         public T Stored<T>(Func<PosServer.State, T> read)
         {
