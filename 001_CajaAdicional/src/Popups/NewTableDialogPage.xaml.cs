@@ -82,6 +82,7 @@ namespace CajaAdicional.Popups
                 await Globals.client.SendMessage(WebType.CreateTable, newTable,
                     async (object s, object result) =>
                     {
+                        BtnAccept.IsEnabled = true;
                         // Procesar respuesta si viene
                         if (result != null)
                         {
@@ -105,8 +106,8 @@ namespace CajaAdicional.Popups
                         await PopupNavigation.Instance.PopAsync(true);
                     });
 
-                // After 500 ms, a still-disabled button is taken as "no reply yet"; only this
-                // branch and the catch block re-enable it.
+                // After 500 ms, a still-disabled button is taken as "no reply yet"; the reply
+                // callback, this branch and the catch block re-enable it.
                 await Task.Delay(500);
                 if (BtnAccept.IsEnabled == false) // Si sigue deshabilitado
                 {
