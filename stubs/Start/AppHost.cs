@@ -39,6 +39,7 @@ namespace CajaAdicional.Start
         void Launch()
         {
             Device.PlatformServices = new HeadlessPlatform(Loop);
+            Ticker.SetDefault(new HeadlessTicker(Loop)); // Xamarin.Forms keeps one ticker per process: animations run on this start's loop
             Device.Info = new HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Tablet);
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
@@ -124,13 +125,11 @@ namespace CajaAdicional.Start
 
         public void Dispose()
         {
-            Loop.Run(() =>
-            {
-                MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
-                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
-                return true;
-            }).Wait(TimeSpan.FromSeconds(5));
+            // Also after the app quit by itself: its loop runs nothing more, so the unsubscribe cannot go through it.
             Loop.Quit();
+            Loop.Finished.Wait(TimeSpan.FromSeconds(5));
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
         }
     }
 }
