@@ -40,6 +40,13 @@ namespace PosServer
                     c.Ws.Abort();
         }
 
+        /// <summary>Sends one frame to every connection, as the POS server pushes an event unasked.</summary>
+        public Task Push(WebType type, object data)
+        {
+            var frame = Frame(type, data);
+            lock (conns) return Task.WhenAll(conns.Select(c => c.Send(frame)).ToArray());
+        }
+
         async Task AcceptLoop()
         {
             while (true)
