@@ -39,6 +39,7 @@ namespace CajaAdicional.Start
         void Launch()
         {
             Device.PlatformServices = new HeadlessPlatform(Loop);
+            Ticker.SetDefault(new HeadlessTicker(Loop)); // Xamarin.Forms keeps the first ticker made; each start has its own main thread
             Device.Info = new HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Tablet);
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
