@@ -57,6 +57,7 @@ namespace CajaAdicional.Popups
                 {
                     item.Units++;
                     item.Price = item.Real_Price * item.Units;
+                    CallBack?.Invoke(this, item);
                 }
            
         }
@@ -69,6 +70,7 @@ namespace CajaAdicional.Popups
                 {
                     item.Units--;
                     item.Price = item.Real_Price * item.Units;
+                    CallBack?.Invoke(this, item);
                 }
            
         }

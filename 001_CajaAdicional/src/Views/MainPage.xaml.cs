@@ -657,7 +657,7 @@ namespace CajaAdicional.Views
                         {
                             // Added tax is charged on top of Price at Iva percent and is not
                             // rounded here.
-                            tax += Convert.ToDecimal((decimal)(item.Iva / 100) * item.Price);
+                            tax += Convert.ToDecimal((item.Iva / 100m) * item.Price);
                         }
                     }
                 }
@@ -1064,6 +1064,7 @@ namespace CajaAdicional.Views
 
         public void onBackItemUnits(object sender, object e)
         {
+            CurrentTotal = Total();
         }
 
         public void onBackItemVariable(object sender, Inventario e)
