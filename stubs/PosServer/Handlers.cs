@@ -54,10 +54,13 @@ namespace PosServer
                 }
                 case WebType.SetItemToSell:
                 {
-                    var id = As<Inventario>(D<WebData>().Data[1]).Id;
-                    var item = s.Items.FirstOrDefault(i => i.Id == id);
-                    if (item == null) Alert("El artículo no existe.");
-                    else Reply(WebType.SetItemToSell, item);
+                    var tapped = As<Inventario>(D<WebData>().Data[1]);
+                    var item = s.Items.FirstOrDefault(i => i.Id == tapped.Id);
+                    if (item == null) { Alert("El artículo no existe."); break; }
+                    var reply = JObject.FromObject(item);
+                    // The stock still free for this sale: the shown stock already counts what the cart holds.
+                    if (item.Inventariar) reply["Units"] = Math.Min(item.Units, tapped.Units);
+                    Reply(WebType.SetItemToSell, reply);
                     break;
                 }
                 case WebType.GetItemScanner:
