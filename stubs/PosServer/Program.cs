@@ -7,9 +7,8 @@ namespace PosServer
     {
         public static void Main()
         {
-            int port = int.TryParse(Environment.GetEnvironmentVariable("PORT"), out var p) ? p : 21021;
-            var server = Server.Start(Path.Combine(AppContext.BaseDirectory, "seed.json"), port);
-            Console.WriteLine($"POS server listening on ws://127.0.0.1:{port}/");
+            var server = Server.Start(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            Console.WriteLine("POS server listening on ws://127.0.0.1:21021/");
             var done = new ManualResetEventSlim();
             using var sigint = PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; done.Set(); });
             using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; done.Set(); });

@@ -22,11 +22,11 @@ namespace PosServer
             State = state;
         }
 
-        /// <summary>Loads the seed and listens on http://127.0.0.1:port/ (any path) for websocket clients.</summary>
-        public static Server Start(string seedPath, int port = 21021)
+        /// <summary>Loads the seed and listens on http://127.0.0.1:21021/ (any path), the app's port, for websocket clients.</summary>
+        public static Server Start(string seedPath)
         {
             var server = new Server(State.Load(seedPath));
-            server.listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            server.listener.Prefixes.Add("http://127.0.0.1:21021/");
             server.listener.Start();
             _ = server.AcceptLoop();
             return server;
@@ -34,10 +34,10 @@ namespace PosServer
 
         public void Stop()
         {
-            listener.Close();
             lock (conns)
                 foreach (var c in conns)
                     c.Ws.Abort();
+            listener.Close();
         }
 
         /// <summary>Sends one frame to every connection, as the POS server pushes an event unasked.</summary>

@@ -13,7 +13,7 @@ namespace CajaAdicional.Tests
     {
         static string C(decimal d) => string.Format("{0:C}", d);
 
-        /// <summary>Taps the item's category unless the item is listed, then the item, and waits for the cart to grow.</summary>
+        /// <summary>Taps the item's category unless the item is listed, then the item, and waits for the cart to grow and its total to follow.</summary>
         static async Task Add(Session s, MainPage main, int category, int id)
         {
             ListView List(object source) => Session.All<ListView>(main).Single(l => l.ItemsSource == source);
@@ -23,7 +23,7 @@ namespace CajaAdicional.Tests
             await s.Host.WaitFor(() => main.Items.Any(i => i.Id == id), "the items");
             var count = await s.Host.Run(() => main.SellItems.Count);
             await s.TapRow(await s.Host.Run(() => List(main.Items)), await s.Host.Run(() => main.Items.Single(i => i.Id == id)));
-            await s.Host.WaitFor(() => main.SellItems.Count > count, "the cart line");
+            await s.Host.WaitFor(() => main.SellItems.Count > count && main.CurrentTotal == main.Total(), "the cart line and its total");
         }
 
         /// <summary>One of the round buttons under the cart, by its icon.</summary>

@@ -58,8 +58,7 @@ namespace CajaAdicional.Tests
             Assert.Equal(new[] { C(100), C(30), C(70) }, await Amounts(session, abonos));
 
             await Pay(session, abonos, "Efectivo", "20");
-            await session.Host.WaitFor(() => session.Stored(s => s.Abonos.Count(a => a.InvoiceID == 1)) == 2, "the payment stored on the server");
-            await session.Host.WaitFor(() => Rows(abonos).Count == 2, "the server's list with the new payment");
+            await session.Host.WaitFor(() => Rows(abonos).Count == 2 && Rows(abonos).All(a => a.ID != 0), "the server's list with the new payment");
             Assert.Equal(new[] { C(100), C(50), C(50) }, await Amounts(session, abonos));
             Assert.Equal(new[] { 30m, 20m }, session.Stored(s => s.Abonos.Where(a => a.InvoiceID == 1).Select(a => a.Total).ToArray()));
             Assert.Equal(0, session.Stored(s => s.Invoices[0].Paid));

@@ -63,6 +63,7 @@ namespace CajaAdicional.Tests
             await TapRow<Categorias>(session, sale, c => c.Name == category);
             await TapRow<Inventario>(session, sale, i => i.Description == item);
             await ListOf<Inventario>(session, sale, i => i.Description == item && i.order_id > 0);
+            await session.Host.WaitFor(() => sale.CurrentTotal == sale.Total(), "the sale's total");
         }
 
         [Fact]

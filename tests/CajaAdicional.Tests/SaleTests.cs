@@ -58,7 +58,7 @@ namespace CajaAdicional.Tests
             await session.Host.Run(() => Assert.Equal("Artículo agotado", Session.All<Label>(message).Single().Text));
             Assert.Equal(10, page.SellItems.Single().Units);
             Assert.Equal(new[] { "Refresco Cola 600ml", "", "10", C(200) }, await Texts(session, Cart(page), page.SellItems[0]));
-            Assert.Equal(C(200), await Total(session, page));
+            await ShowsTotal(session, page, C(200));
         }
 
         [Theory]
@@ -75,7 +75,7 @@ namespace CajaAdicional.Tests
             await Add(session, page, item);
             await session.Host.WaitFor(() => page.SellItems.Count == 1, "the line");
             Assert.Equal(price, page.SellItems[0].Price);
-            Assert.Equal(C(total), await Total(session, page));
+            await ShowsTotal(session, page, C(total));
         }
 
         [Fact]
@@ -91,7 +91,7 @@ namespace CajaAdicional.Tests
 
             await session.Host.WaitFor(() => page.SellItems.Count == 1, "the line");
             Assert.Equal(new[] { "Tacos al Gusto - Asada", "", "1", C(18) }, await Texts(session, Cart(page), page.SellItems[0]));
-            Assert.Equal(C(18), await Total(session, page));
+            await ShowsTotal(session, page, C(18));
             Assert.Contains(await session.Host.Run(() => Session.All<Label>(group).Select(l => l.Text).ToList()), t => t == "Se ha agregado el articulo");
             await session.Tap(Session.ButtonOf(group, "Cerrar"));
             await session.Shows<MainPage>();
@@ -112,7 +112,7 @@ namespace CajaAdicional.Tests
 
             await AddCombo(session, page, "Jugo Verde", "Pan Dulce", "Tocino");
             Assert.Equal(new[] { "Paquete Desayuno", "᛫ Jugo Verde\n᛫ Pan Dulce\n᛫ Tocino\n", "1", C(120) }, await Texts(session, Cart(page), page.SellItems.Single()));
-            Assert.Equal(C(120), await Total(session, page));
+            await ShowsTotal(session, page, C(120));
         }
 
         [Fact]
@@ -134,7 +134,7 @@ namespace CajaAdicional.Tests
 
             await session.Host.WaitFor(() => page.SellItems.Count == 3, "the weighed line");
             Assert.Equal(new[] { "Queso Oaxaca", "", "0.350kg", C(63) }, await Texts(session, Cart(page), page.SellItems[2]));
-            Assert.Equal(C(20 + 29 + 63), await Total(session, page));
+            await ShowsTotal(session, page, C(20 + 29 + 63));
         }
 
         [Fact]
@@ -149,7 +149,7 @@ namespace CajaAdicional.Tests
             var cola = Picture("7501000000011");
             await session.Host.WaitFor(() => { camera.ShowPicture(cola, 400, 100); return page.SellItems.Count == 1; }, "the scanned line");
             Assert.Equal("Refresco Cola 600ml", page.SellItems[0].Description);
-            Assert.Equal(C(20), await Total(session, page));
+            await ShowsTotal(session, page, C(20));
             var unknown = Picture("999");
             await session.Host.WaitFor(() => { camera.ShowPicture(unknown, 400, 100); return session.Host.Alerts.Contains("Aviso: Artículo con código 999 no encontrado."); }, "the alert");
             Assert.Single(page.SellItems);
@@ -171,7 +171,7 @@ namespace CajaAdicional.Tests
             var units = await session.Shows<ItemUnitsDialog>();
             foreach (var sign in new[] { "+", "+", "-" }) await session.Tap(Session.ButtonOf(units, sign));
             Assert.Equal(new[] { "Refresco Cola 600ml", "", "2", C(40) }, await Texts(session, Cart(page), cola));
-            Assert.Equal(C(40), await Total(session, page));
+            await ShowsTotal(session, page, C(40));
             await session.Host.Run(() => PopupNavigation.Instance.PopAsync()); // a tap beside the dialog closes it
 
             await session.TapRow(Cart(page), cola);
@@ -197,11 +197,11 @@ namespace CajaAdicional.Tests
             });
             await session.Tap(Session.ButtonOf(variable, "Guardar"));
             Assert.Equal(new[] { "Paquete Desayuno", "᛫ Cafe Americano\n᛫ Salsa\n", "1", C(87.5m) }, await Texts(session, Cart(page), combo));
-            Assert.Equal(C(127.5m), await Total(session, page));
+            await ShowsTotal(session, page, C(127.5m));
 
             await session.Host.Run(() => ((IMenuItemController)Row(Cart(page), cola).ContextActions.Single(m => m.Text == "Eliminar")).Activate());
             Assert.Equal(new[] { combo }, page.SellItems);
-            Assert.Equal(C(87.5m), await Total(session, page));
+            await ShowsTotal(session, page, C(87.5m));
         }
 
         [Fact]
@@ -290,8 +290,14 @@ namespace CajaAdicional.Tests
             session.Host.Run(() => Session.All<Label>(Row(list, item).View).Select(l => l.Text ?? "").ToArray());
 
         /// <summary>The amount shown beside "Total" under the cart.</summary>
-        static Task<string> Total(Session session, MainPage page) => session.Host.Run(() =>
-            ((Label)((Grid)Session.All<Label>(page).Single(l => l.Text == "Total").Parent).Children[1]).Text);
+        static string TotalText(MainPage page) =>
+            ((Label)((Grid)Session.All<Label>(page).Single(l => l.Text == "Total").Parent).Children[1]).Text;
+
+        static Task<string> Total(Session session, MainPage page) => session.Host.Run(() => TotalText(page));
+
+        /// <summary>Waits for the total to show that amount: the sale screen sets it a moment after the line.</summary>
+        static Task ShowsTotal(Session session, MainPage page, string amount) =>
+            session.Host.WaitFor(() => TotalText(page) == amount, "the total " + amount);
 
         static async Task Open(Session session, MainPage page, string category)
         {

@@ -173,6 +173,7 @@ namespace CajaAdicional.Tests
             using var session = Occupied(2, "Roberto Gerente").Start();
             var page = await Tables(session, "2222", "Mesa 1");
             var sale = await Open(session, page, "Mesa 1");
+            await session.Host.WaitFor(() => sale.Client.ID == 2, "the table's order from the server");
             await Delete(session, sale, await session.Host.Run(() => sale.SellItems.Single()));
             await session.Tap(Session.ButtonOf(sale, "Ordenar"));
 
