@@ -11,7 +11,6 @@ namespace CajaAdicional.Tests
 {
     public class ChargeTests
     {
-        static string C(decimal d) => string.Format("{0:C}", d);
 
         /// <summary>Taps the item's category unless the item is listed, then the item, and waits for the cart to grow and its total to follow.</summary>
         static async Task Add(Session s, MainPage main, int category, int id)
@@ -130,16 +129,15 @@ namespace CajaAdicional.Tests
 
             await s.Tap(await s.Host.Run(() => Session.ButtonOf(main, "Cobrar")));
             var pay = await s.Shows<SelectPayPage>();
-            await s.Host.Run(() => Assert.Contains(Session.All<Label>(pay), l => l.Text == C(35)));
+            await s.Host.Run(() => Assert.Contains(Session.All<Label>(pay), l => l.Text == Session.Money(35)));
             var rows = await s.Host.Run(() => Session.All<ListView>(pay).Single());
             await Pay(s, pay, "Tarjeta", "5");
             await s.Host.Run(() =>
             {
                 var money = rows.ItemsSource.Cast<MoneyItem>().Single();
-                var cell = (ViewCell)rows.ItemTemplate.CreateContent();
-                cell.BindingContext = money;
+                var cell = Session.Row(rows, money);
                 Assert.Contains(Session.All<Label>(cell.View), l => l.Text == "Tarjeta");
-                Assert.Contains(Session.All<Label>(cell.View), l => l.Text == C(5));
+                Assert.Contains(Session.All<Label>(cell.View), l => l.Text == Session.Money(5));
                 ((IMenuItemController)cell.ContextActions.Single(m => m.Text == "Eliminar")).Activate();
             });
             await s.Host.Run(() => Assert.Empty(rows.ItemsSource.Cast<MoneyItem>()));
@@ -153,9 +151,9 @@ namespace CajaAdicional.Tests
             {
                 var texts = Session.All<Label>(ok).Select(l => l.Text).ToList();
                 Assert.Contains("0000002", texts);
-                Assert.Contains(C(35), texts);
-                Assert.Contains(C(40), texts);
-                Assert.Contains(C(5), texts);
+                Assert.Contains(Session.Money(35), texts);
+                Assert.Contains(Session.Money(40), texts);
+                Assert.Contains(Session.Money(5), texts);
             });
             var note = s.Stored(st => st.Invoices.Single(i => i.InvoiceCode == "0000002"));
             Assert.Equal((1, 35m, 40m, 5m), (note.Paid, note.Total, note.Payed, note.Change));
@@ -177,7 +175,7 @@ namespace CajaAdicional.Tests
             await Pay(s, pay, "Efectivo", "10");
 
             var ok = await s.Shows<SellOkPage>();
-            await s.Host.Run(() => Assert.Contains(Session.All<Label>(ok), l => l.Text == C(5)));
+            await s.Host.Run(() => Assert.Contains(Session.All<Label>(ok), l => l.Text == Session.Money(5)));
             var note = s.Stored(st => st.Invoices.Last());
             Assert.Equal((40m, 5m), (note.Payed, note.Change));
             var moneys = JsonConvert.DeserializeObject<MoneyItem[]>(note.Moneys);
@@ -196,7 +194,7 @@ namespace CajaAdicional.Tests
 
             var ok = await s.Shows<SellOkPage>();
             var paid = keys == "" ? 0m : 8m;
-            await s.Host.Run(() => Assert.Contains(Session.All<Label>(ok), l => l.Text == C(paid)));
+            await s.Host.Run(() => Assert.Contains(Session.All<Label>(ok), l => l.Text == Session.Money(paid)));
             var note = s.Stored(st => st.Invoices.Last());
             Assert.Equal((0, 35m, paid, 0m), (note.Paid, note.Total, note.Payed, note.Change));
             Assert.Equal(paid == 0 ? new decimal[0] : new[] { paid }, s.Stored(st => st.Abonos.Where(a => a.InvoiceID == note.ID).Select(a => a.Total).ToArray()));

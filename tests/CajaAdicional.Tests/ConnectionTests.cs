@@ -90,7 +90,7 @@ namespace CajaAdicional.Tests
             using var session = new Session().WithServer().Start();
             var sale = await session.LoginToSale();
 
-            await Activate(session, sale, "Salir");
+            await session.Menu(sale, "Salir");
             await session.Shows<LoginPage>();
             Assert.Contains("Confirmación: ¿Desea salir de la venta?", session.Host.Alerts);
             Assert.Empty(session.Stored(s => s.Devices.Keys.ToList()));
@@ -105,12 +105,12 @@ namespace CajaAdicional.Tests
             await session.Host.WaitFor(() => Session.All<Button>(tables).Any(b => b.Text == "Ver"), "the tables");
             await session.Tap(Session.All<Button>(tables).First(b => b.Text == "Ver" && b.BindingContext is Tables));
 
-            await Activate(session, await session.Shows<MainPage>(), "Salir");
+            await session.Menu(await session.Shows<MainPage>(), "Salir");
             var back = await session.Shows<TablesView>();
             Assert.NotSame(tables, back);
             Assert.NotEmpty(session.Stored(s => s.Devices.Keys.ToList()));
 
-            await Activate(session, back, "Cerrar Sesión");
+            await session.Menu(back, "Cerrar Sesión");
             await session.Shows<LoginPage>();
             Assert.Contains("Confirmación: ¿Desea cerrar sesión?", session.Host.Alerts);
             Assert.Empty(session.Stored(s => s.Devices.Keys.ToList()));
@@ -144,9 +144,5 @@ namespace CajaAdicional.Tests
         /// <summary>The round buttons at the foot of the popup: close, search, QR.</summary>
         static Xamarin.Forms.PancakeView.PancakeView[] Pancakes(Page page) =>
             Session.All<Xamarin.Forms.PancakeView.PancakeView>(page).Where(p => p.GestureRecognizers.Count > 0).ToArray();
-
-        /// <summary>A touch on a toolbar item of the page.</summary>
-        static Task Activate(Session session, Page page, string text) =>
-            session.Host.Run(() => ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == text)).Activate());
     }
 }

@@ -29,16 +29,15 @@ namespace CajaAdicional.Tests
             await session.Host.Run(() =>
             {
                 var texts = Session.All<Label>(info).Select(l => l.Text).ToList();
-                foreach (var shown in new[] { "Ana Caja", "0000001", new System.DateTime(2024, 5, 1, 12, 0, 0).ToString(), "Juan Perez", "Pendiente", C(86.21m), C(0), C(100) })
+                foreach (var shown in new[] { "Ana Caja", "0000001", new System.DateTime(2024, 5, 1, 12, 0, 0).ToString(), "Juan Perez", "Pendiente", Session.Money(86.21m), Session.Money(0), Session.Money(100) })
                     Assert.Contains(shown, texts);
                 var lines = Session.All<ListView>(info).Single();
-                var row = (ViewCell)lines.ItemTemplate.CreateContent();
-                row.BindingContext = lines.ItemsSource.Cast<Inventario>().Single();
-                Assert.Equal(new[] { "5", "Refresco Cola 600ml", C(100) }, Session.All<Label>(row.View).Select(l => l.Text));
+                var row = Session.Row(lines, lines.ItemsSource.Cast<Inventario>().Single());
+                Assert.Equal(new[] { "5", "Refresco Cola 600ml", Session.Money(100) }, Session.All<Label>(row.View).Select(l => l.Text));
                 Assert.Equal("Abonar", Session.All<Button>(info).Single().Text);
             });
 
-            await Menu(session, info, "Ver Anotaciones");
+            await session.Menu(info, "Ver Anotaciones");
             var note = await session.Shows<NotePage>();
             await session.Host.Run(() =>
             {
@@ -55,23 +54,18 @@ namespace CajaAdicional.Tests
         {
             using var session = new Session().WithServer().Start();
             var abonos = await OpenAbonos(session);
-            Assert.Equal(new[] { C(100), C(30), C(70) }, await Amounts(session, abonos));
+            Assert.Equal(new[] { Session.Money(100), Session.Money(30), Session.Money(70) }, await Amounts(session, abonos));
 
             await Pay(session, abonos, "Efectivo", "20");
             await session.Host.WaitFor(() => Rows(abonos).Count == 2 && Rows(abonos).All(a => a.ID != 0), "the server's list with the new payment");
-            Assert.Equal(new[] { C(100), C(50), C(50) }, await Amounts(session, abonos));
+            Assert.Equal(new[] { Session.Money(100), Session.Money(50), Session.Money(50) }, await Amounts(session, abonos));
             Assert.Equal(new[] { 30m, 20m }, session.Stored(s => s.Abonos.Where(a => a.InvoiceID == 1).Select(a => a.Total).ToArray()));
             Assert.Equal(0, session.Stored(s => s.Invoices[0].Paid));
 
-            await session.Host.Run(() =>
-            {
-                var cell = (ViewCell)abonos.FindByName<ListView>("Data").ItemTemplate.CreateContent();
-                cell.BindingContext = Rows(abonos)[1];
-                ((IMenuItemController)cell.ContextActions.Single(m => m.Text == "Eliminar")).Activate();
-            });
+            await session.ContextAction(abonos.FindByName<ListView>("Data"), Rows(abonos)[1], "Eliminar");
             await session.Host.WaitFor(() => session.Stored(s => s.Abonos.Count(a => a.InvoiceID == 1)) == 1, "the payment deleted on the server");
             await session.Host.WaitFor(() => Rows(abonos).Count == 1, "the list without it");
-            Assert.Equal(new[] { C(100), C(30), C(70) }, await Amounts(session, abonos));
+            Assert.Equal(new[] { Session.Money(100), Session.Money(30), Session.Money(70) }, await Amounts(session, abonos));
         }
 
         [Fact]
@@ -96,7 +90,7 @@ namespace CajaAdicional.Tests
 
         static async Task<NotesPendingsPage> OpenPending(Session session)
         {
-            await Menu(session, await session.Front(), "Pendientes");
+            await session.Menu(await session.Front(), "Pendientes");
             var notes = await session.Shows<NotesPendingsPage>();
             await session.Host.WaitFor(() => Codes(notes).Length > 0, "the pending notes");
             return notes;
@@ -134,9 +128,8 @@ namespace CajaAdicional.Tests
 
         /// <summary>Total, Recibido and Faltante as the page shows them.</summary>
         static Task<string[]> Amounts(Session session, AbonosPage abonos) => session.Host.Run(() =>
-            Session.All<Label>(abonos).Where(l => l.Text != null && l.Text.StartsWith(C(0).Substring(0, 1))).Select(l => l.Text).ToArray());
+            Session.All<Label>(abonos).Where(l => l.Text != null && l.Text.StartsWith(Session.Money(0).Substring(0, 1))).Select(l => l.Text).ToArray());
 
-        static string C(decimal amount) => string.Format("{0:C}", amount);
 
         static System.Collections.Generic.List<Abonos> Rows(AbonosPage abonos) =>
             abonos.FindByName<ListView>("Data").ItemsSource.Cast<Abonos>().ToList();
@@ -150,8 +143,5 @@ namespace CajaAdicional.Tests
             bar.Text = text;
             bar.OnSearchButtonPressed();
         });
-
-        static Task Menu(Session session, Page page, string text) => session.Host.Run(() =>
-            ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == text)).Activate());
     }
 }

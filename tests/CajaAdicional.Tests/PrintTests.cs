@@ -71,7 +71,7 @@ namespace CajaAdicional.Tests
         {
             using var session = new Session().WithServer().Start();
             var sale = await session.LoginToSale();
-            await Activate(session, sale, t => t.Text == "Impresoras");
+            await session.Menu(sale, "Impresoras");
             var printers = await session.Shows<PrintersPage>();
 
             await session.Tap(Session.ButtonOf(printers, "Buscar Impresoras"));
@@ -95,7 +95,7 @@ namespace CajaAdicional.Tests
         {
             using var session = new Session().WithServer().Start();
             var sale = await session.LoginToSale();
-            await Activate(session, sale, t => t.Text == "Impresoras");
+            await session.Menu(sale, "Impresoras");
             var printers = await session.Shows<PrintersPage>();
             Plugin.Bluetooth.CrossBluetooth.Current.IsTurnedOn = false;
             try
@@ -147,7 +147,7 @@ namespace CajaAdicional.Tests
         static async Task<NoteInfoPage> PendingNote(Session session)
         {
             var sale = await session.LoginToSale();
-            await Activate(session, sale, t => t.Text == "Pendientes");
+            await session.Menu(sale, "Pendientes");
             var notes = await session.Shows<NotesPendingsPage>();
             await TapRow<Invoice>(session, notes, n => n.InvoiceCode == "0000001");
             return await session.Shows<NoteInfoPage>();

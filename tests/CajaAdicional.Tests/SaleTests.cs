@@ -20,15 +20,15 @@ namespace CajaAdicional.Tests
             using var session = new Session().WithServer().Start();
             var page = await session.LoginToSale();
             await session.Host.WaitFor(() => page.CatItems.Count == 3, "the categories");
-            var tile = await session.Host.Run(() => (PancakeView)Row(Categories(page), page.CatItems[0]).View);
+            var tile = await session.Host.Run(() => (PancakeView)Session.Row(Categories(page), page.CatItems[0]).View);
             Assert.Equal(Color.FromHex("#1E88E5"), tile.BackgroundColor);
             Assert.Equal("Bebidas", Session.All<Label>(tile).Single().Text);
 
             await Open(session, page, "Bebidas");
             Assert.Equal(PosServer.Server.PageSize, page.Items.Count);
-            Assert.Equal(new[] { "Refresco Cola 600ml", "10", C(20) }, await Texts(session, Catalogue(page), page.Items[0]));
+            Assert.Equal(new[] { "Refresco Cola 600ml", "10", Session.Money(20) }, await Texts(session, Catalogue(page), page.Items[0]));
             // The last row comes on screen: the next page is asked for and appended.
-            await session.Host.Run(() => ((IListViewController)Catalogue(page)).SendCellAppearing(Row(Catalogue(page), page.Items.Last())));
+            await session.Host.Run(() => ((IListViewController)Catalogue(page)).SendCellAppearing(Session.Row(Catalogue(page), page.Items.Last())));
             await session.Host.WaitFor(() => page.Items.Count == 25, "the second page");
             Assert.Equal(25, page.Items.Select(i => i.Id).Distinct().Count());
 
@@ -57,8 +57,8 @@ namespace CajaAdicional.Tests
             await session.Host.WaitFor(() => Session.All<Frame>(message).Single().IsVisible, "the stock message");
             await session.Host.Run(() => Assert.Equal("Artículo agotado", Session.All<Label>(message).Single().Text));
             Assert.Equal(10, page.SellItems.Single().Units);
-            Assert.Equal(new[] { "Refresco Cola 600ml", "", "10", C(200) }, await Texts(session, Cart(page), page.SellItems[0]));
-            await ShowsTotal(session, page, C(200));
+            Assert.Equal(new[] { "Refresco Cola 600ml", "", "10", Session.Money(200) }, await Texts(session, Cart(page), page.SellItems[0]));
+            await ShowsTotal(session, page, Session.Money(200));
         }
 
         [Theory]
@@ -70,12 +70,12 @@ namespace CajaAdicional.Tests
             var page = await session.LoginToSale();
             await PickClient(session, page, client);
             await Open(session, page, "Bebidas");
-            Assert.Equal(C(price), (await Texts(session, Catalogue(page), page.Items.Single(i => i.Description == item))).Last());
+            Assert.Equal(Session.Money(price), (await Texts(session, Catalogue(page), page.Items.Single(i => i.Description == item))).Last());
 
             await Add(session, page, item);
             await session.Host.WaitFor(() => page.SellItems.Count == 1, "the line");
             Assert.Equal(price, page.SellItems[0].Price);
-            await ShowsTotal(session, page, C(total));
+            await ShowsTotal(session, page, Session.Money(total));
         }
 
         [Fact]
@@ -90,8 +90,8 @@ namespace CajaAdicional.Tests
             await session.TapRow(variants, variants.ItemsSource.Cast<Inventario>().Single(v => v.Description == "Asada"));
 
             await session.Host.WaitFor(() => page.SellItems.Count == 1, "the line");
-            Assert.Equal(new[] { "Tacos al Gusto - Asada", "", "1", C(18) }, await Texts(session, Cart(page), page.SellItems[0]));
-            await ShowsTotal(session, page, C(18));
+            Assert.Equal(new[] { "Tacos al Gusto - Asada", "", "1", Session.Money(18) }, await Texts(session, Cart(page), page.SellItems[0]));
+            await ShowsTotal(session, page, Session.Money(18));
             Assert.Contains(await session.Host.Run(() => Session.All<Label>(group).Select(l => l.Text).ToList()), t => t == "Se ha agregado el articulo");
             await session.Tap(Session.ButtonOf(group, "Cerrar"));
             await session.Shows<MainPage>();
@@ -111,8 +111,8 @@ namespace CajaAdicional.Tests
             Assert.True(steps[0].IsVisible);
 
             await AddCombo(session, page, "Jugo Verde", "Pan Dulce", "Tocino");
-            Assert.Equal(new[] { "Paquete Desayuno", "᛫ Jugo Verde\n᛫ Pan Dulce\n᛫ Tocino\n", "1", C(120) }, await Texts(session, Cart(page), page.SellItems.Single()));
-            await ShowsTotal(session, page, C(120));
+            Assert.Equal(new[] { "Paquete Desayuno", "᛫ Jugo Verde\n᛫ Pan Dulce\n᛫ Tocino\n", "1", Session.Money(120) }, await Texts(session, Cart(page), page.SellItems.Single()));
+            await ShowsTotal(session, page, Session.Money(120));
         }
 
         [Fact]
@@ -133,8 +133,8 @@ namespace CajaAdicional.Tests
             await session.Tap(Session.ButtonOf(scale, "Agregar"));
 
             await session.Host.WaitFor(() => page.SellItems.Count == 3, "the weighed line");
-            Assert.Equal(new[] { "Queso Oaxaca", "", "0.350kg", C(63) }, await Texts(session, Cart(page), page.SellItems[2]));
-            await ShowsTotal(session, page, C(20 + 29 + 63));
+            Assert.Equal(new[] { "Queso Oaxaca", "", "0.350kg", Session.Money(63) }, await Texts(session, Cart(page), page.SellItems[2]));
+            await ShowsTotal(session, page, Session.Money(20 + 29 + 63));
         }
 
         [Fact]
@@ -149,7 +149,7 @@ namespace CajaAdicional.Tests
             var cola = Picture("7501000000011");
             await session.Host.WaitFor(() => { camera.ShowPicture(cola, 400, 100); return page.SellItems.Count == 1; }, "the scanned line");
             Assert.Equal("Refresco Cola 600ml", page.SellItems[0].Description);
-            await ShowsTotal(session, page, C(20));
+            await ShowsTotal(session, page, Session.Money(20));
             var unknown = Picture("999");
             await session.Host.WaitFor(() => { camera.ShowPicture(unknown, 400, 100); return session.Host.Alerts.Contains("Aviso: Artículo con código 999 no encontrado."); }, "the alert");
             Assert.Single(page.SellItems);
@@ -170,8 +170,8 @@ namespace CajaAdicional.Tests
             await session.Tap(Session.ButtonOf(await session.Shows<ItemOptionsDialog>(), "Cantidad"));
             var units = await session.Shows<ItemUnitsDialog>();
             foreach (var sign in new[] { "+", "+", "-" }) await session.Tap(Session.ButtonOf(units, sign));
-            Assert.Equal(new[] { "Refresco Cola 600ml", "", "2", C(40) }, await Texts(session, Cart(page), cola));
-            await ShowsTotal(session, page, C(40));
+            Assert.Equal(new[] { "Refresco Cola 600ml", "", "2", Session.Money(40) }, await Texts(session, Cart(page), cola));
+            await ShowsTotal(session, page, Session.Money(40));
             await session.Host.Run(() => PopupNavigation.Instance.PopAsync()); // a tap beside the dialog closes it
 
             await session.TapRow(Cart(page), cola);
@@ -196,12 +196,12 @@ namespace CajaAdicional.Tests
                 fields[1].Text = "7.5";
             });
             await session.Tap(Session.ButtonOf(variable, "Guardar"));
-            Assert.Equal(new[] { "Paquete Desayuno", "᛫ Cafe Americano\n᛫ Salsa\n", "1", C(87.5m) }, await Texts(session, Cart(page), combo));
-            await ShowsTotal(session, page, C(127.5m));
+            Assert.Equal(new[] { "Paquete Desayuno", "᛫ Cafe Americano\n᛫ Salsa\n", "1", Session.Money(87.5m) }, await Texts(session, Cart(page), combo));
+            await ShowsTotal(session, page, Session.Money(127.5m));
 
-            await session.Host.Run(() => ((IMenuItemController)Row(Cart(page), cola).ContextActions.Single(m => m.Text == "Eliminar")).Activate());
+            await session.ContextAction(Cart(page), cola, "Eliminar");
             Assert.Equal(new[] { combo }, page.SellItems);
-            await ShowsTotal(session, page, C(87.5m));
+            await ShowsTotal(session, page, Session.Money(87.5m));
         }
 
         [Fact]
@@ -265,12 +265,11 @@ namespace CajaAdicional.Tests
             await session.Host.Run(() => page.ToolbarItems.Single(t => t.Text == "Limpiar Venta").Command.Execute(null));
             await session.Host.WaitFor(() => refusal == null ? page.SellItems.Count == 0 : session.Host.Alerts.Contains(refusal), "the sale cleared or the refusal");
             Assert.Equal(refusal == null, session.Host.Alerts.Any(a => a.StartsWith("Limpiar Venta: ")));
-            Assert.Equal(refusal == null ? new[] { "Publico en General", "", C(0) } : new[] { "Restaurante El Roble", "urgente", C(18) },
+            Assert.Equal(refusal == null ? new[] { "Publico en General", "", Session.Money(0) } : new[] { "Restaurante El Roble", "urgente", Session.Money(18) },
                 new[] { page.Client.Name, page.Anotacion, await Total(session, page) });
             Assert.Equal(refusal == null ? 0 : 1, page.SellItems.Count);
         }
 
-        static string C(decimal amount) => amount.ToString("C");
 
         static ListView Categories(MainPage page) => Session.All<ListView>(page).First(l => l.ItemsSource == page.CatItems);
         static ListView Catalogue(MainPage page) => Session.All<ListView>(page).First(l => l.ItemsSource == page.Items);
@@ -279,15 +278,9 @@ namespace CajaAdicional.Tests
         static View NoteButton(MainPage page) => Session.All<PancakeView>(page).Where(p => p.GestureRecognizers.Count > 0).ElementAt(3);
 
         /// <summary>A row of a list as its template shows it.</summary>
-        static ViewCell Row(ListView list, object item)
-        {
-            var cell = (ViewCell)list.ItemTemplate.CreateContent();
-            cell.BindingContext = item;
-            return cell;
-        }
 
         static Task<string[]> Texts(Session session, ListView list, object item) =>
-            session.Host.Run(() => Session.All<Label>(Row(list, item).View).Select(l => l.Text ?? "").ToArray());
+            session.Host.Run(() => Session.All<Label>(Session.Row(list, item).View).Select(l => l.Text ?? "").ToArray());
 
         /// <summary>The amount shown beside "Total" under the cart.</summary>
         static string TotalText(MainPage page) =>

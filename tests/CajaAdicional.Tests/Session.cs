@@ -80,6 +80,24 @@ namespace CajaAdicional.Tests
         public Task TapRow(ListView list, object item) => Host.Run(() =>
             list.NotifyRowTapped(list.ItemsSource.Cast<object>().ToList().IndexOf(item), null));
 
+        /// <summary>A touch on the toolbar item with that text.</summary>
+        public Task Menu(Page page, string text) =>
+            Host.Run(() => ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == text)).Activate());
+
+        /// <summary>The row that a list's template makes for the item.</summary>
+        public static ViewCell Row(ListView list, object item)
+        {
+            var cell = (ViewCell)list.ItemTemplate.CreateContent();
+            cell.BindingContext = item;
+            return cell;
+        }
+
+        /// <summary>A touch on a context action (such as "Eliminar") of the item's row.</summary>
+        public Task ContextAction(ListView list, object item, string text) =>
+            Host.Run(() => ((IMenuItemController)Row(list, item).ContextActions.Single(m => m.Text == text)).Activate());
+
+        public static string Money(decimal amount) => amount.ToString("C");
+
         /// <summary>The button with that text on a page.</summary>
         public static Button ButtonOf(Element root, string text) => All<Button>(root).Single(b => b.Text == text);
 

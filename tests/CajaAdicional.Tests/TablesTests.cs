@@ -60,13 +60,6 @@ namespace CajaAdicional.Tests
 
         static ListView Cart(MainPage sale) => Session.All<ListView>(sale).Single(l => l.ItemsSource == sale.SellItems);
 
-        /// <summary>Presses "Eliminar" on a cart line's row.</summary>
-        static Task Delete(Session session, MainPage sale, Inventario line) => session.Host.Run(() =>
-        {
-            var cell = (ViewCell)Cart(sale).ItemTemplate.CreateContent();
-            cell.BindingContext = line;
-            ((IMenuItemController)cell.ContextActions.Single(m => m.Text == "Eliminar")).Activate();
-        });
 
         [Fact]
         public async Task TheFirstAreasTablesShowTheirStatusAndAnotherAreaOrARefreshListsItsTables()
@@ -114,7 +107,7 @@ namespace CajaAdicional.Tests
             });
             Assert.Equal("Refresco Cola 600ml", line.Description);
 
-            await Delete(session, sale, line);
+            await session.ContextAction(Cart(sale), line, "Eliminar");
             await session.Host.WaitFor(() => session.Host.Alerts.Contains("Restringido: Tu usuario no tiene permisos paras eliminar articulos."), "the refusal");
             await session.Host.Run(() => Assert.Single(sale.SellItems));
         }
@@ -174,7 +167,7 @@ namespace CajaAdicional.Tests
             var page = await Tables(session, "2222", "Mesa 1");
             var sale = await Open(session, page, "Mesa 1");
             await session.Host.WaitFor(() => sale.Client.ID == 2, "the table's order from the server");
-            await Delete(session, sale, await session.Host.Run(() => sale.SellItems.Single()));
+            await session.ContextAction(Cart(sale), await session.Host.Run(() => sale.SellItems.Single()), "Eliminar");
             await session.Tap(Session.ButtonOf(sale, "Ordenar"));
 
             var tables = await session.Shows<TablesView>();
