@@ -93,8 +93,9 @@ namespace CajaAdicional
         }
 
         /// <summary>
-        /// When AutoSuma is true, the result is always Real.Units truncated to an int. Otherwise it
-        /// is item.Units, and a fractional count such as 2.7 becomes 2.
+        /// When AutoSuma is true, the result is Real.Units less the units of the item's cart line,
+        /// truncated to an int. Otherwise it is item.Units, and a fractional count such as 2.7
+        /// becomes 2.
         /// </summary>
         public static int GetRealCurrentCount(this ObservableCollection<Inventario> items, Inventario Real, Inventario item, bool AutoSuma = true)
         {
@@ -106,7 +107,7 @@ namespace CajaAdicional
             {
                 if (item.Inventariar && it != null)
                 {
-                    contAntiguo = (int)Real.Units;
+                    contAntiguo = (int)(Real.Units - it.Units);
                 }
             }
             else

@@ -57,10 +57,7 @@ namespace PosServer
                     var tapped = As<Inventario>(D<WebData>().Data[1]);
                     var item = s.Items.FirstOrDefault(i => i.Id == tapped.Id);
                     if (item == null) { Alert("El artículo no existe."); break; }
-                    var reply = JObject.FromObject(item);
-                    // The stock still free for this sale: the shown stock already counts what the cart holds.
-                    if (item.Inventariar) reply["Units"] = Math.Min(item.Units, tapped.Units);
-                    Reply(WebType.SetItemToSell, reply);
+                    Reply(WebType.SetItemToSell, item);
                     break;
                 }
                 case WebType.GetItemScanner:

@@ -40,7 +40,7 @@ namespace CajaAdicional.Tests
         }
 
         [Fact]
-        public async Task AUnitItemGoesOnOneLineUntilItsShownStockRunsOut()
+        public async Task AUnitItemGoesOnOneLineUntilTheCartHoldsItsStock()
         {
             using var session = new Session().WithServer().Start();
             var page = await session.LoginToSale();
@@ -52,6 +52,10 @@ namespace CajaAdicional.Tests
             }
             Assert.Equal("0", (await Texts(session, Catalogue(page), page.Items[0]))[1]);
 
+            // Opened again, the list shows the server's stock; the cart already holds all of it.
+            await session.Tap(Session.ButtonOf(page, "Regresar"));
+            await Open(session, page, "Bebidas");
+            Assert.Equal("10", (await Texts(session, Catalogue(page), page.Items[0]))[1]);
             await Add(session, page, "Refresco Cola 600ml");
             var message = await session.Host.Run(() => Session.All<MesssageView>(page).Single());
             await session.Host.WaitFor(() => Session.All<Frame>(message).Single().IsVisible, "the stock message");
@@ -59,6 +63,10 @@ namespace CajaAdicional.Tests
             Assert.Equal(10, page.SellItems.Single().Units);
             Assert.Equal(new[] { "Refresco Cola 600ml", "", "10", Session.Money(200) }, await Texts(session, Cart(page), page.SellItems[0]));
             await ShowsTotal(session, page, Session.Money(200));
+
+            await session.ContextAction(Cart(page), page.SellItems[0], "Eliminar");
+            await Add(session, page, "Refresco Cola 600ml");
+            await session.Host.WaitFor(() => page.SellItems.SingleOrDefault()?.Units == 1, "the item taken again");
         }
 
         [Theory]
