@@ -128,13 +128,14 @@ namespace PosServer
                     WeighedUnits(lines);
                     var total = lines.Sum(l => l.Price);
                     var tax = lines.Where(l => l.TypeImpuesto == 0 && l.Iva > 0).Sum(l => Math.Round(l.Price / (1 + l.Iva / 100m) * l.Iva / 100m, 2));
+                    var added = lines.Where(l => l.TypeImpuesto == 1 && l.Iva > 0).Sum(l => l.Iva / 100m * l.Price); // as the sale screen's TaxAgregado
                     var now = DateTime.Now;
                     var client = s.Clients.FirstOrDefault(c => c.ID == t.ClientID) ?? DefaultClient();
                     var inv = new Invoice
                     {
                         InvoiceCode = "M" + t.ID, Date = now, Fecha = now.ToString("yyyy-MM-dd"), Time = now.ToString("HH:mm:ss"),
                         Employee = t.Employee ?? "", Client = client.Name, Description = t.Anotation ?? "", Paid = 0,
-                        Total = total, Impuesto = tax, SubTotal = total - tax, Items = JsonConvert.SerializeObject(lines), Moneys = "[]"
+                        Total = total + added, Impuesto = tax + added, SubTotal = total - tax, Items = JsonConvert.SerializeObject(lines), Moneys = "[]"
                     };
                     Reply(WebType.Print, new WebPOSPrint { Invoice = inv, Client = client, Business = s.Business, Historial = null, Abonos = new List<Abonos>() });
                     break;

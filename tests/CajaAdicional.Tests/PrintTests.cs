@@ -206,12 +206,15 @@ namespace CajaAdicional.Tests
             await session.Tap(CardButton(tables, table, "Ver"));
             var sale = await session.Shows<MainPage>();
             await AddItem(session, sale, "Bebidas", "Refresco Cola 600ml");
+            await AddItem(session, sale, "Bebidas", "Jugo de Naranja");
+            Assert.Equal(49m, sale.CurrentTotal); // 20 with its tax included, 25 and 16% added
 
             await Activate(session, sale, IsPrinterIcon);
             var ticket = await Ticket(session, "M1");
             Assert.Contains("\nNota: M1 [ORIGINAL]\nEmpleado: Roberto Gerente\n", ticket);
             Assert.Matches(@"Refresco Cola 600ml\s*1\.0 +\S+20\.00 +\S+20\.00", ticket);
-            Assert.Contains(Total("Total", 20) + Line + Total("Recibido", 0) + Total("Faltante", 20) + Line + "\nEstado: Pendiente\n", ticket);
+            Assert.Contains(Total("I.V.A", 6.76m), ticket);
+            Assert.Contains(Total("Total", 49) + Line + Total("Recibido", 0) + Total("Faltante", 49) + Line + "\nEstado: Pendiente\n", ticket);
             Assert.Contains("Confirmar: ¿Esta seguro que desea imprimir la nota de esta mesa?", session.Host.Alerts);
         }
 

@@ -205,21 +205,25 @@ namespace CajaAdicional.Tests
         }
 
         [Fact]
-        public async Task ChargingATableFreesIt()
+        public async Task ChargingATableWithItsAddedTaxFreesIt()
         {
-            using var session = Occupied(2, "Roberto Gerente").Start();
+            using var session = Occupied(2, "Roberto Gerente");
+            session.Stored(s => s.Tables[0].Items = Line.Replace("}]", "},{\"Id\":3,\"Description\":\"Jugo de Naranja\",\"Price\":25.0,\"Real_Price\":25.0,\"Units\":1.0,\"Iva\":16,\"TypeImpuesto\":1,\"order_id\":2,\"isPrint\":true}]"));
+            session.Start();
             var page = await Tables(session, "2222", "Mesa 1");
             var sale = await Open(session, page, "Mesa 1");
+            await session.Host.WaitFor(() => sale.Client.ID == 2, "the table's order from the server");
+            Assert.Equal(69m, await session.Host.Run(() => sale.CurrentTotal)); // 40 + 25 + 16% of 25 added
             await session.Tap(Session.ButtonOf(sale, "Cobrar"));
             var pay = await session.Shows<SelectPayPage>();
-            await session.Tap(Session.ButtonOf(pay, "5"));
+            await session.Tap(Session.ButtonOf(pay, "7"));
             await session.Tap(Session.ButtonOf(pay, "0"));
             await session.Tap(Session.All<Xamarin.Forms.PancakeView.PancakeView>(pay).Single(p => p.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command == pay.onAcceptCommand)));
 
             await session.Shows<SellOkPage>();
             var stored = session.Stored(s => s.Tables[0]);
             Assert.Equal((0, ""), (stored.Status, stored.Items));
-            Assert.Equal(40m, session.Stored(s => s.Invoices.Last().Total));
+            Assert.Equal(69m, session.Stored(s => s.Invoices.Last().Total));
         }
 
         /// <summary>Reads frames on another tablet's socket until a TableUpdate list that passes.</summary>

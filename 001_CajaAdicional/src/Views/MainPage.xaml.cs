@@ -294,7 +294,7 @@ namespace CajaAdicional.Views
         }
 
         /// <summary>
-        /// Here the total is the plain sum of Price, without the tax and discount logic in Total().
+        /// The total is taken from Total(), with its tax and discount logic, as elsewhere.
         /// </summary>
         public async void ReloadSellItems(List<Inventario> items)
         {
@@ -305,11 +305,7 @@ namespace CajaAdicional.Views
             Carrito.ItemsSource = SellItems;
 
             // Calculating
-            CurrentTotal = 0;
-            foreach (var item in SellItems)
-            {
-                CurrentTotal += item.Price;
-            }
+            CurrentTotal = Total();
         }
 
         #region Eventos
