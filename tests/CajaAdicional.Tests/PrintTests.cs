@@ -31,6 +31,13 @@ namespace CajaAdicional.Tests
         /// <summary>What the paper shows: the text without ESC a n, GS h n, GS w n and GS k m n.</summary>
         static string Printed(string paper) => Regex.Replace(paper, "\x1B..|\x1D[hw].|\x1Dk..", "", RegexOptions.Singleline);
 
+        /// <summary>The paper as a roll lays it out: a line ends at LF or when it fills the paper's columns.</summary>
+        static string Roll(string printed, int columns) =>
+            string.Join("\n", printed.Split('\n').Select(row => Regex.Replace(row, $"(.{{{columns}}})(?=.)", "$1\n")));
+
+        /// <summary>Rows that stand one after another on the roll, each a whole line.</summary>
+        static string Rows(params string[] rows) => "\n" + string.Join("\n", rows) + "\n";
+
         /// <summary>Waits until the ticket with that code is out (its barcode, CODE128, is the last thing printed).</summary>
         static async Task<string> Ticket(Session session, string code)
         {
@@ -110,14 +117,18 @@ namespace CajaAdicional.Tests
             }
         }
 
-        [Fact]
-        public async Task ImprimirNotaAfterASalePrintsTheTicket()
+        [Theory]
+        [InlineData(false, 32, 32)]
+        [InlineData(true, 45, 48)]
+        public async Task ImprimirNotaAfterASalePrintsTheTicketARowALine(bool printer80mm, int width, int columns)
         {
             using var session = new Session().WithServer();
             Settings.PrinterUUID = Address;
+            Settings.Printer80mm = printer80mm;
             session.Start();
             var sale = await session.LoginToSale();
             await AddItem(session, sale, "Bebidas", "Refresco Cola 600ml");
+            await AddItem(session, sale, "Bebidas", "Jugo de Naranja");
             await session.Tap(Session.ButtonOf(sale, "Cobrar"));
             var pay = await session.Shows<SelectPayPage>();
             await session.Tap(Session.ButtonOf(pay, "5"));
@@ -127,11 +138,13 @@ namespace CajaAdicional.Tests
             var code = await session.Host.Run(() => ok.Invoice.InvoiceCode);
 
             await session.Tap(Session.ButtonOf(ok, "Imprimir Nota"));
-            var ticket = await Ticket(session, code);
-            Assert.StartsWith("Abarrotes La Esquina\nMaria Lopez\nRFC: XAXX010101000\nAv. Hidalgo 100, Centro\nJalisco\nZip: 44100 , Tel: 3330001111\n", ticket);
-            Assert.Contains($"\nNota: {code} [ORIGINAL]\nEmpleado: Ana Caja\n", ticket);
-            Assert.Matches(@"Nombre: Publico en General\n-{32}Refresco Cola 600ml\s*1\.0 +\S+20\.00 +\S+20\.00-{32}", ticket);
-            Assert.Contains(Total("Total", 20) + Total("Cambio", 30) + Line + "\nEstado: Pagado\n" + Line + "Gracias por su compra\n", ticket);
+            var paper = Roll(await Ticket(session, code), columns);
+            var line = new string('-', columns);
+            Assert.StartsWith("Abarrotes La Esquina\nMaria Lopez\nRFC: XAXX010101000\nAv. Hidalgo 100, Centro\nJalisco\nZip: 44100 , Tel: 3330001111\n", paper);
+            Assert.Contains($"\nNota: {code} [ORIGINAL]\nEmpleado: Ana Caja\n", paper);
+            Assert.Matches($@"\nNombre: Publico en General\n{line}\nRefresco Cola 600ml\n1\.0 +\S+20\.00 +\S+20\.00\nJugo de Naranja\n1\.0 +\S+25\.00 +\S+25\.00\n{line}\n", paper);
+            Assert.Contains(Rows(Total("SubTotal", 42.24m, width), Total("I.V.A", 6.76m, width), Total("Total", 49, width), Total("Cambio", 1, width),
+                line, "Estado: Pagado", line, "Gracias por su compra"), paper);
         }
 
         static readonly string Line = new string('-', 32);
@@ -165,11 +178,11 @@ namespace CajaAdicional.Tests
             var note = await PendingNote(session);
 
             await Activate(session, note, IsPrinterIcon);
-            var ticket = await Ticket(session, "0000001");
+            var paper = Roll(await Ticket(session, "0000001"), separator);
             var line = new string('-', separator);
-            Assert.Contains("\nNota: 0000001 [ORIGINAL]\nEmpleado: Ana Caja\n" + line + "Nombre: Juan Perez\nRFC:  PEJJ800101XX0\n" + line, ticket);
-            Assert.Contains(Total("Total", 100, width) + line + Total("Recibido", 30, width) + Total("Faltante", 70, width)
-                + line + Total(new DateTime(2024, 5, 1).ToString(Strings.FormatDate), 30, width) + line + "\nEstado: Pendiente\n" + line + " Entregar el viernes\n" + line + "Gracias por su compra\n", ticket);
+            Assert.Contains(Rows("Nota: 0000001 [ORIGINAL]", "Empleado: Ana Caja", line, "Nombre: Juan Perez", "RFC:  PEJJ800101XX0", line), paper);
+            Assert.Contains(Rows(Total("Total", 100, width), line, Total("Recibido", 30, width), Total("Faltante", 70, width), line,
+                Total(new DateTime(2024, 5, 1).ToString(Strings.FormatDate), 30, width), line, "Estado: Pendiente", line, " Entregar el viernes", line, "Gracias por su compra"), paper);
         }
 
         [Fact]
@@ -210,11 +223,10 @@ namespace CajaAdicional.Tests
             Assert.Equal(49m, sale.CurrentTotal); // 20 with its tax included, 25 and 16% added
 
             await Activate(session, sale, IsPrinterIcon);
-            var ticket = await Ticket(session, "M1");
-            Assert.Contains("\nNota: M1 [ORIGINAL]\nEmpleado: Roberto Gerente\n", ticket);
-            Assert.Matches(@"Refresco Cola 600ml\s*1\.0 +\S+20\.00 +\S+20\.00", ticket);
-            Assert.Contains(Total("I.V.A", 6.76m), ticket);
-            Assert.Contains(Total("Total", 49) + Line + Total("Recibido", 0) + Total("Faltante", 49) + Line + "\nEstado: Pendiente\n", ticket);
+            var paper = Roll(await Ticket(session, "M1"), 32);
+            Assert.Contains(Rows("Nota: M1 [ORIGINAL]", "Empleado: Roberto Gerente"), paper);
+            Assert.Matches(@"\nRefresco Cola 600ml\n1\.0 +\S+20\.00 +\S+20\.00\n", paper);
+            Assert.Contains(Rows(Total("I.V.A", 6.76m), Total("Total", 49), Line, Total("Recibido", 0), Total("Faltante", 49), Line, "Estado: Pendiente"), paper);
             Assert.Contains("Confirmar: ¿Esta seguro que desea imprimir la nota de esta mesa?", session.Host.Alerts);
         }
 

@@ -16,9 +16,10 @@ namespace CajaAdicional.Bluetooth
             return Globals.droid_device.Write(data);
         }
 
+        /// <summary>Prints a row: a line feed ends the text unless it already ends with one.</summary>
         public static Task PrintText(string text)
         {
-            return Write(encoding.GetBytes(text));
+            return Write(encoding.GetBytes(text.EndsWith("\n") ? text : text + "\n"));
         }
 
         public static Task NewLine()
