@@ -1,5 +1,5 @@
 // Stand-in for Plugin.DeviceInfo and Plugin.Connectivity: this machine's id (CAJA_DEVICE_ID overrides it)
-// and whether a network interface is up (loopback counts: the server runs there).
+// and whether a network interface is up (loopback counts unless it is down: the server runs there).
 using System;
 using System.IO;
 using System.Linq;
@@ -37,6 +37,6 @@ namespace Plugin.Connectivity
     public class ConnectivityImplementation
     {
         public bool IsConnected => NetworkInterface.GetAllNetworkInterfaces().Any(i =>
-            i.OperationalStatus == OperationalStatus.Up || i.NetworkInterfaceType == NetworkInterfaceType.Loopback);
+            i.OperationalStatus == OperationalStatus.Up || i.NetworkInterfaceType == NetworkInterfaceType.Loopback && i.OperationalStatus != OperationalStatus.Down);
     }
 }

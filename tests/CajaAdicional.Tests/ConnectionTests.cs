@@ -85,6 +85,24 @@ namespace CajaAdicional.Tests
         }
 
         [Fact]
+        public async Task LoggingInWithNoServerListeningHidesTheLoadingAndStaysOnTheLoginPage()
+        {
+            using var session = new Session();
+            Settings.Address = "127.0.0.1";
+            session.Start();
+            var login = await session.Shows<LoginPage>();
+
+            await session.Host.Run(() =>
+            {
+                Session.All<Controls.BorderlessEntry>(login).Single().Text = "1234";
+                Session.ButtonOf(login, "Iniciar Sesión").SendClicked();
+            });
+            await Task.Delay(200); // the send fails at once; onAction waits 100 ms more
+            Assert.False(Acr.UserDialogs.UserDialogs.Instance.IsLoading);
+            Assert.Same(login, await session.Front());
+        }
+
+        [Fact]
         public async Task SalirOnTheSaleLogsOutToTheLoginPage()
         {
             using var session = new Session().WithServer().Start();

@@ -109,14 +109,14 @@ namespace CajaAdicional.Views
         {
             try
             {
+                // Hidden first, so a reply without a Users object, or a failed send that brings
+                // no reply at all, also dismisses the loading dialog.
+                UserDialogs.Instance.HideLoading();
                 // The server reply carries the environment number in sender as text; it is stored
                 // before the user check, so Globals.Environment changes even when no user comes
                 // back.
                 Globals.Environment = (TypeEnvironment)Convert.ToInt32(sender.ToString());
                 var response = e as Users;
-                // Hidden before the null check, so a reply without a Users object also dismisses
-                // the loading dialog.
-                UserDialogs.Instance.HideLoading();
                 if (response != null)
                 {
                     Globals.user = response;
