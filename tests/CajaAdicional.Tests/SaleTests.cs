@@ -57,9 +57,7 @@ namespace CajaAdicional.Tests
             await Open(session, page, "Bebidas");
             Assert.Equal("10", (await Texts(session, Catalogue(page), page.Items[0]))[1]);
             await Add(session, page, "Refresco Cola 600ml");
-            var message = await session.Host.Run(() => Session.All<MesssageView>(page).Single());
-            await session.Host.WaitFor(() => Session.All<Frame>(message).Single().IsVisible, "the stock message");
-            await session.Host.Run(() => Assert.Equal("Artículo agotado", Session.All<Label>(message).Single().Text));
+            await ShowsSoldOut(session, page);
             Assert.Equal(10, page.SellItems.Single().Units);
             Assert.Equal(new[] { "Refresco Cola 600ml", "", "10", Session.Money(200) }, await Texts(session, Cart(page), page.SellItems[0]));
             await ShowsTotal(session, page, Session.Money(200));
@@ -94,13 +92,41 @@ namespace CajaAdicional.Tests
             await Open(session, page, "Comidas");
             await Add(session, page, "Tacos al Gusto");
             var group = await session.Shows<ItemGroupSelectPage>();
-            var variants = Session.All<ListView>(group).Single();
-            await session.TapRow(variants, variants.ItemsSource.Cast<Inventario>().Single(v => v.Description == "Asada"));
+            await TapVariant(session, group, "Asada");
 
             await session.Host.WaitFor(() => page.SellItems.Count == 1, "the line");
             Assert.Equal(new[] { "Tacos al Gusto - Asada", "", "1", Session.Money(18) }, await Texts(session, Cart(page), page.SellItems[0]));
             await ShowsTotal(session, page, Session.Money(18));
             Assert.Contains(await session.Host.Run(() => Session.All<Label>(group).Select(l => l.Text).ToList()), t => t == "Se ha agregado el articulo");
+            await session.Tap(Session.ButtonOf(group, "Cerrar"));
+            await session.Shows<MainPage>();
+        }
+
+        [Fact]
+        public async Task AGroupOpenedAgainTakesTheUnitsOfAVariantThatAreLeft()
+        {
+            using var session = new Session().WithServer().Start();
+            var page = await session.LoginToSale();
+            await Open(session, page, "Comidas");
+            await Add(session, page, "Tacos al Gusto");
+            var group = await session.Shows<ItemGroupSelectPage>();
+            await TapVariant(session, group, "Bistec"); // stock 3
+            await session.Host.WaitFor(() => page.SellItems.SingleOrDefault()?.Units == 1, "one Bistec");
+            await session.Tap(Session.ButtonOf(group, "Cerrar"));
+            await session.Shows<MainPage>();
+
+            await Add(session, page, "Tacos al Gusto");
+            group = await session.Shows<ItemGroupSelectPage>();
+            var variants = Session.All<ListView>(group).Single();
+            Assert.Equal("2", (await Texts(session, variants, variants.ItemsSource.Cast<Inventario>().Single(v => v.Description == "Bistec")))[0]);
+            for (int n = 2; n <= 3; n++)
+            {
+                await TapVariant(session, group, "Bistec");
+                await session.Host.WaitFor(() => page.SellItems.SingleOrDefault()?.Units == n, n + " Bistec");
+            }
+            await TapVariant(session, group, "Bistec");
+            await ShowsSoldOut(session, page);
+            Assert.Equal(3, page.SellItems.Single().Units);
             await session.Tap(Session.ButtonOf(group, "Cerrar"));
             await session.Shows<MainPage>();
         }
@@ -309,6 +335,24 @@ namespace CajaAdicional.Tests
 
         static Task Add(Session session, MainPage page, string item) =>
             session.TapRow(Catalogue(page), page.Items.Single(i => i.Description == item));
+
+        /// <summary>
+        /// Waits for the sale screen's "Artículo agotado" strip and for it to go away: while it shows,
+        /// its static flag would keep a later session's strip hidden.
+        /// </summary>
+        static async Task ShowsSoldOut(Session session, MainPage page)
+        {
+            var message = await session.Host.Run(() => Session.All<MesssageView>(page).Single());
+            await session.Host.WaitFor(() => Session.All<Frame>(message).Single().IsVisible, "the stock message");
+            await session.Host.Run(() => Assert.Equal("Artículo agotado", Session.All<Label>(message).Single().Text));
+            await session.Host.WaitFor(() => !Session.All<Frame>(message).Single().IsVisible, "the stock message gone");
+        }
+
+        static Task TapVariant(Session session, ItemGroupSelectPage group, string variant)
+        {
+            var variants = Session.All<ListView>(group).Single();
+            return session.TapRow(variants, variants.ItemsSource.Cast<Inventario>().Single(v => v.Description == variant));
+        }
 
         /// <summary>On an open ItemComboSelectPage: on each page the picks found there, then Siguiente or Finalizar.</summary>
         static async Task AddCombo(Session session, MainPage page, params string[] picks)

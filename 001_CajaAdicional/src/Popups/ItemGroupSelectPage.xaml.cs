@@ -95,6 +95,9 @@ namespace CajaAdicional.Popups
                 // row unchanged.
                 var nitem = new Models.Inventario();
                 nitem.Copy(item);
+                // The sale subtracts the cart itself, so the copy carries the stock the group lists,
+                // not the row's lowered units.
+                nitem.Units = JsonConvert.DeserializeObject<List<Inventario>>(owner.Items).First(x => x.Id == item.Id).Units;
                 nitem.Description = desc;
                 await MainPage.MainSell.ItemToSell(nitem, 1.0m, false);
 
