@@ -67,7 +67,10 @@ namespace CajaAdicional.Tests
         /// <summary>On the sale screen: opens the category and taps the item, and waits for the cart line.</summary>
         static async Task AddItem(Session session, MainPage sale, string category, string item)
         {
-            await TapRow<Categorias>(session, sale, c => c.Name == category);
+            // The category is tapped only when its items are not listed yet: tapped again, its reply
+            // would replace the list under the row about to be tapped.
+            if (!await session.Host.Run(() => sale.Items.Any(i => i.Description == item)))
+                await TapRow<Categorias>(session, sale, c => c.Name == category);
             await TapRow<Inventario>(session, sale, i => i.Description == item);
             await ListOf<Inventario>(session, sale, i => i.Description == item && i.order_id > 0);
             await session.Host.WaitFor(() => sale.CurrentTotal == sale.Total(), "the sale's total");
