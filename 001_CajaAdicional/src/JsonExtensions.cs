@@ -122,6 +122,9 @@ namespace CajaAdicional
                 return json;
 
             // Patrones en orden de prioridad
+            // The first pass repairs only Latin-1 letters and signs (u00a0 to u00ff) and the second
+            // only an entity name that stands as a word of its own, so plain text such as
+            // "Menu2024" or "Salt;" is kept as it is.
             return Regex.Replace(
                 Regex.Replace(
                     Regex.Replace(
@@ -136,8 +139,8 @@ namespace CajaAdicional
                                                         Regex.Replace(
                                                             Regex.Replace(
                                                                 Regex.Replace(json,
-                                                                    @"(?<!\\)u([0-9a-fA-F]{4})", @"\u$1"),
-                                                                    @"(?<!&)(amp|lt|gt|quot|apos|nbsp)(?=;)", "&$1"),
+                                                                    @"(?<!\\)u00([a-fA-F][0-9a-fA-F])", @"\u00$1"),
+                                                                    @"(?<!&)\b(amp|lt|gt|quot|apos|nbsp)(?=;)", "&$1"),
                                                                     @"(?<!&)(#(?:[0-9]+|x[0-9a-fA-F]+))(?=;)", "&$1"),
                                                                     @"(?<!\\)u0022", @"\u0022"),
                                                                     @"(?<!\\)u0027", @"\u0027"),
@@ -159,8 +162,8 @@ namespace CajaAdicional
         /// <returns>True si contiene secuencias malformadas</returns>
         public static bool HasMalformedUnicodeEscapes(this string value)
         {
-            // Uses the same pattern as the first repair pass, so it returns true for any text that
-            // pass would change.
+            // Wider than the first repair pass, which changes only u00a0 to u00ff: it also returns
+            // true for plain text such as "Menu2024".
             if (string.IsNullOrEmpty(value))
                 return false;
 

@@ -173,7 +173,7 @@ namespace PosServer
                         InvoiceCode = (s.Business.StartNotes + s.Invoices.Count).ToString("0000000"),
                         Description = sell.Anotacion ?? "", Fecha = now.ToString("yyyy-MM-dd"), Date = now, Time = now.ToString("HH:mm:ss"),
                         SubTotal = sell.SubTotal, Total = sell.Total, Impuesto = sell.Impuesto, Employee = employee?.Name ?? "",
-                        Paid = paid ? 1 : 0, Payed = sell.Recibido, Change = paid ? Math.Max(0, sell.Recibido - sell.Total) : 0,
+                        Paid = paid ? 1 : 0, Payed = sell.Recibido, Change = paid ? sell.Cambio : 0,
                         PayType = moneys.Count > 0 ? (int)moneys[0].Type : 0,
                         Items = JsonConvert.SerializeObject(lines), Moneys = JsonConvert.SerializeObject(moneys),
                         Client = As<Clients>(sell.Client)?.Name ?? DefaultClient().Name

@@ -41,9 +41,11 @@ namespace PosServer
         }
 
         /// <summary>Sends one frame to every connection, as the POS server pushes an event unasked.</summary>
-        public Task Push(WebType type, object data)
+        public Task Push(WebType type, object data) => PushFrame(Frame(type, data));
+
+        /// <summary>Sends one text frame as it stands to every connection, such as a frame that holds no message.</summary>
+        public Task PushFrame(string frame)
         {
-            var frame = Frame(type, data);
             lock (conns) return Task.WhenAll(conns.Select(c => c.Send(frame)).ToArray());
         }
 

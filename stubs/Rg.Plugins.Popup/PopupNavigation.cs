@@ -1,6 +1,7 @@
 // Stand-in for Rg.Plugins.Popup: PopupNavigation, a stack of popups over Application.Current.MainPage.
 // Push parents the page to the main page, shows it (its alerts go out) and raises its appearing;
-// pop raises its disappearing.
+// pop raises its disappearing; a pop with no popup open throws, as the library does.
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
@@ -28,7 +29,7 @@ namespace Rg.Plugins.Popup.Services
         public Task PopAsync(bool animate = true)
         {
             if (stack.Count == 0)
-                return Task.CompletedTask;
+                throw new IndexOutOfRangeException("No Page in PopupStack");
             var page = stack[stack.Count - 1];
             stack.RemoveAt(stack.Count - 1);
             page.SendDisappearing();

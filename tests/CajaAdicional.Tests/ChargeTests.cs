@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using CajaAdicional.Models;
@@ -180,6 +181,27 @@ namespace CajaAdicional.Tests
             Assert.Equal((40m, 5m), (note.Payed, note.Change));
             var moneys = JsonConvert.DeserializeObject<MoneyItem[]>(note.Moneys);
             Assert.Equal(new[] { (PayType.CreditCard, 20m, 0m), (PayType.Money, 20m, 5m) }, moneys.Select(m => (m.Type, m.Total, m.Change)));
+        }
+
+        [Fact]
+        public async Task OnADecimalCommaDeviceTheIncludedTaxAndATypedDecimalAmountAreRead()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                using var s = new Session().WithServer().Start();
+                var pay = await Charge(s);
+                await Pay(s, pay, "Efectivo", "35.5");
+
+                await s.Shows<SellOkPage>();
+                var note = s.Stored(st => st.Invoices.Last());
+                Assert.Equal((30.17m, 4.83m, 35.5m, 0.5m), (note.SubTotal, note.Impuesto, note.Payed, note.Change)); // 16% included in 20 and 15
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
 
         [Theory]

@@ -32,6 +32,8 @@ namespace CajaAdicional.Tests
             await session.Host.WaitFor(() => scan.Items.Count > 0 && !Acr.UserDialogs.UserDialogs.Instance.IsLoading, "the end of the scan", 20);
             var hosts = list.ItemsSource.Cast<HostModel>().ToList();
             Assert.Equal(new[] { "127.0.0.1" }, hosts.Select(h => h.Address));
+            await session.Tap(Pancakes(scan)[1]); // a scan that ended, tapped again, scans again
+            await session.Host.WaitFor(() => scan.Items.Count == 2 && !Acr.UserDialogs.UserDialogs.Instance.IsLoading, "the end of the second scan", 20);
 
             session.Host.AnswerAlert = a => false;
             await session.TapRow(list, hosts[0]);
@@ -140,6 +142,7 @@ namespace CajaAdicional.Tests
             using var session = new Session().WithServer().Start();
             await session.LoginToSale();
 
+            await session.Server.PushFrame("ping"); // no message: it is dropped
             await session.Server.Push(WebType.Alert, new WebAlert { Title = "Aviso", Message = "Cierre de caja en 5 minutos" });
             await session.Host.WaitFor(() => session.Host.Alerts.Contains("Aviso: Cierre de caja en 5 minutos"), "the pushed alert");
             Assert.IsType<MainPage>(await session.Front());
@@ -150,6 +153,7 @@ namespace CajaAdicional.Tests
             await session.Server.Push(WebType.Logout, "");
             await Task.Delay(200); // onLogout waits 100 ms before it looks for a login page
             Assert.Equal(pages, await session.Host.Run(() => session.Host.App.MainPage.Navigation.NavigationStack.Count));
+            Assert.Empty(session.Host.Loop.Errors);
         }
 
         static async Task<ScanHostPage> OpenScanHostPage(Session session)

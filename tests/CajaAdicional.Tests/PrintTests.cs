@@ -224,12 +224,19 @@ namespace CajaAdicional.Tests
             await AddItem(session, sale, "Bebidas", "Refresco Cola 600ml");
             await AddItem(session, sale, "Bebidas", "Jugo de Naranja");
             Assert.Equal(49m, sale.CurrentTotal); // 20 with its tax included, 25 and 16% added
+            await TapRow<Categorias>(session, sale, c => c.Name == "Granel");
+            await TapRow<Inventario>(session, sale, i => i.Description == "Queso Oaxaca");
+            var scale = await session.Shows<Popups.BasculaDialogPage>();
+            await session.Host.Run(() => Session.All<Entry>(scale).Single().Text = "0.350");
+            await session.Tap(Session.ButtonOf(scale, "Agregar"));
+            await session.Host.WaitFor(() => sale.CurrentTotal == 112m, "the weighed line in the total"); // 0.350 kg at 180
 
             await Activate(session, sale, IsPrinterIcon);
             var paper = Roll(await Ticket(session, "M1"), 32);
             Assert.Contains(Rows("Nota: M1 [ORIGINAL]", "Empleado: Roberto Gerente"), paper);
             Assert.Matches(@"\nRefresco Cola 600ml\n1\.0 +\S+20\.00 +\S+20\.00\n", paper);
-            Assert.Contains(Rows(Total("I.V.A", 6.76m), Total("Total", 49), Line, Total("Recibido", 0), Total("Faltante", 49), Line, "Estado: Pendiente"), paper);
+            Assert.Matches(@"\nQueso Oaxaca\n350(\.0+)?g +\S+180\.00 +\S+63\.00\n", paper); // the weight in grams
+            Assert.Contains(Rows(Total("I.V.A", 6.76m), Total("Total", 112), Line, Total("Recibido", 0), Total("Faltante", 112), Line, "Estado: Pendiente"), paper);
             Assert.Contains("Confirmar: ¿Esta seguro que desea imprimir la nota de esta mesa?", session.Host.Alerts);
         }
 

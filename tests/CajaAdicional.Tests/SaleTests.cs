@@ -45,6 +45,11 @@ namespace CajaAdicional.Tests
             using var session = new Session().WithServer().Start();
             var page = await session.LoginToSale();
             await Open(session, page, "Bebidas");
+            await Add(session, page, "Refresco Cola 600ml");
+            await session.Host.WaitFor(() => page.SellItems.Count == 1, "the line");
+            Assert.Equal("9", (await Texts(session, Catalogue(page), page.Items[0]))[1]);
+            await session.ContextAction(Cart(page), page.SellItems[0], "Eliminar");
+            Assert.Equal("10", (await Texts(session, Catalogue(page), page.Items[0]))[1]); // the removed line's units are back
             for (int n = 1; n <= 10; n++)
             {
                 await Add(session, page, "Refresco Cola 600ml");
@@ -188,6 +193,11 @@ namespace CajaAdicional.Tests
             await session.Host.WaitFor(() => { camera.ShowPicture(unknown, 400, 100); return session.Host.Alerts.Contains("Aviso: Artículo con código 999 no encontrado."); }, "the alert");
             Assert.Single(page.SellItems);
             Assert.Empty(session.Host.Loop.Errors); // the vibration, which this platform lacks, is skipped
+
+            await session.Tap(Session.ButtonOf(await session.Front(), "Regresar")); // left within a second of the read
+            await session.Shows<MainPage>();
+            await Task.Delay(1500);
+            Assert.False(await session.Host.Run(() => camera.IsScanning));
         }
 
         [Fact]
@@ -236,6 +246,20 @@ namespace CajaAdicional.Tests
             await session.ContextAction(Cart(page), cola, "Eliminar");
             Assert.Equal(new[] { combo }, page.SellItems);
             await ShowsTotal(session, page, Session.Money(87.5m));
+        }
+
+        [Fact]
+        public async Task AnItemsNameComesToTheCartAsTheServerHoldsIt()
+        {
+            const string name = "Cerveza Malt; promo Menu2024";
+            using var session = new Session().WithServer();
+            session.Stored(s => s.Items.Single(i => i.Id == 4).Description = name);
+            session.Start();
+            var page = await session.LoginToSale();
+            await Open(session, page, "Bebidas");
+            await Add(session, page, name);
+            await session.Host.WaitFor(() => page.SellItems.Count == 1, "the line");
+            Assert.Equal(name, page.SellItems[0].Description);
         }
 
         [Fact]
@@ -387,7 +411,7 @@ namespace CajaAdicional.Tests
             await session.Host.WaitFor(() => page.Client.Name.Contains(name), "the client of the sale");
         }
 
-        static async Task Annotate(Session session, MainPage page, string text)
+        internal static async Task Annotate(Session session, MainPage page, string text)
         {
             await session.Tap(NoteButton(page));
             var note = await session.Shows<NotePage>();

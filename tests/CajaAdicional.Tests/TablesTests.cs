@@ -142,18 +142,20 @@ namespace CajaAdicional.Tests
             await session.Host.WaitFor(() => sale.Items.Any(i => i.Id == 1), "the items");
             await session.TapRow(Session.All<ListView>(sale).Single(l => l.ItemsSource == sale.Items), sale.Items.First(i => i.Id == 1));
             await session.Host.WaitFor(() => sale.SellItems.Count == 1, "the line in the cart");
+            await SaleTests.Annotate(session, sale, "Sin cebolla");
             await session.Tap(Session.ButtonOf(sale, "Ordenar"));
 
             var tables = await session.Shows<TablesView>();
             await session.Host.WaitFor(() => Names(tables).Contains("Mesa 1") && ((Tables)Card(tables, "Mesa 1").BindingContext).Status == 2, "the ordered card");
             var stored = session.Stored(s => s.Tables[0]);
-            Assert.Equal((2, 2, "Roberto Gerente", 20m), (stored.Status, stored.UserID, stored.Employee, stored.Total));
+            Assert.Equal((2, 2, "Roberto Gerente", 20m, "Sin cebolla"), (stored.Status, stored.UserID, stored.Employee, stored.Total, stored.Anotation));
             Assert.True(stored.IsTimer && stored.Time > DateTime.Now.AddMinutes(-1));
             Assert.True(JsonConvert.DeserializeObject<List<Inventario>>(stored.Items).Single().isPrint);
             var seen = await TableUpdate(other, l => l.Any(t => t.Name == "Mesa 1" && t.Status == 2));
             Assert.Equal("Roberto Gerente", seen.Single(t => t.Name == "Mesa 1").Employee);
 
             sale = await Open(session, tables, "Mesa 1");
+            Assert.Equal("Sin cebolla", sale.Anotacion);
             var line = await session.Host.Run(() => sale.SellItems.Single());
             Assert.True(line.isPrint);
             await session.TapRow(Cart(sale), line);

@@ -1,10 +1,11 @@
 using Plugin.Settings.Abstractions;
 using Plugin.Settings;
+using Xamarin.Essentials;
 
 namespace CajaAdicional.Helpers {
   /// <summary>
-  /// Values persist through Plugin.Settings under the literal keys below. Renaming a key loses the
-  /// stored value.
+  /// Values persist through Plugin.Settings, the password through secure storage, under the literal
+  /// keys below. Renaming a key loses the stored value.
   /// </summary>
   public static class Settings {
     private static ISettings AppSettings {
@@ -20,8 +21,9 @@ namespace CajaAdicional.Helpers {
     }
 
     public static string Password {
-      get { return AppSettings.GetValueOrDefault("Password", string.Empty); }
-      set { AppSettings.AddOrUpdateValue("Password", value); }
+      // Kept in the platform's secure storage (Keystore, Keychain), not in the plain preferences.
+      get { return SecureStorage.GetAsync("Password").Result ?? string.Empty; }
+      set { SecureStorage.SetAsync("Password", value).Wait(); }
     }
 
     public static string Code {

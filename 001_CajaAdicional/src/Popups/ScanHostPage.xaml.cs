@@ -73,7 +73,7 @@ namespace CajaAdicional.Popups
                 await ctrl.ScaleTo(1, 100);
             }
 
-            // A second tap while scanning clears the flag and cancels the shared token source.
+            // A second tap while scanning clears the flag and cancels the scan's token source.
             if (isScan)
             {
                 isScan = false;
@@ -82,11 +82,14 @@ namespace CajaAdicional.Popups
             else
             {
                 isScan = true;
+                // A cancelled source stays cancelled, so each scan takes a new one.
+                cancellationTokenSource = new CancellationTokenSource();
                 Task.Run(() => { OnScan(); }, cancellationTokenSource.Token);
             }
         }
         async Task OnScan()
         {
+            CancellationToken token = cancellationTokenSource.Token;
             List<string> lstIp = Globals.GetMyAddress();
             string ip = lstIp.FirstOrDefault();
             string _host = ip.Substring(0, ip.LastIndexOf(".")) + ".";
@@ -98,17 +101,22 @@ namespace CajaAdicional.Popups
             // addresses of a /24 subnet.
             for (int i = 1; i < 255; i++)
             {
+                // A second tap on the magnifier stops the probing.
+                if (token.IsCancellationRequested)
+                    break;
                 ScanHost scan = new ScanHost($"{_host}{i}", false);
                 scan.CallBack += onHostDetect;
                 scan.TryConnect();
-                // Stops probing once a global client reports connected; otherwise all 254
-                // addresses are tried.
+                // Stops probing once a global client reports connected; otherwise, unless a second
+                // tap stops it, all 254 addresses are tried.
                 if (Globals.client != null && Globals.client.IsConnected)
                 {
                     break;
                 }
             }
             UserDialogs.Instance.HideLoading();
+            // The scan is over, so the next tap starts another.
+            isScan = false;
         }
 
         private void onHostDetect(object sender, object e)

@@ -339,10 +339,11 @@ namespace CajaAdicional.Print
                     priceString = $"{item.Units}";
                     break;
                 case TypeUnits.Kilos:
-                    priceString = $"{item.Units}g";
+                    // The weight that prices the line, in grams or ml.
+                    priceString = $"{item.UnitPeso}g";
                     break;
                 case TypeUnits.Litros:
-                    priceString = $"{item.Units}ml";
+                    priceString = $"{item.UnitPeso}ml";
                     break;
                 default:
                     priceString = $"{item.Units}";

@@ -82,7 +82,9 @@ namespace CajaAdicional.Socket
                 {
                     data = Seguridad.Desencriptar(data);
                     WebMessage msg = JsonConvert.DeserializeObject<WebMessage>(data);
-                    OnReceived(msg);
+                    // A frame that does not decrypt to a message gives null, and is dropped here.
+                    if (msg != null)
+                        OnReceived(msg);
                 }
 
             }

@@ -109,12 +109,13 @@ namespace CajaAdicional.Views {
             CurrentTotal = Invoice.Total;
             Faltante = CurrentTotal - Recibido;
             
-            // Once the received amounts cover the total, the note is marked paid. The number popup
-            // is closed first, then this page.
+            // Once the received amounts cover the total, the note is marked paid. The number popup,
+            // when it is still open, is closed first, then this page.
             if (Items.Sum(x => x.Total) >= Invoice.Total)
             {
                 Invoice.Paid = 1;
-                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
+                if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
                 await this.Navigation.PopAsync();
             }
             // This hides the loading dialog opened by onGetMoneys. It runs only after the pops
@@ -123,9 +124,9 @@ namespace CajaAdicional.Views {
         }
 
         private void onChangeMoney(Abonos abono = null) {
-            // Paid is set here as soon as the received amount reaches the total. It is never
-            // cleared here, even after a deletion.
-            if (Recibido >= CurrentTotal) Invoice.Paid = 1;
+            // Paid is set here as soon as the received amount reaches the total, and cleared when
+            // a deletion takes it below the total.
+            Invoice.Paid = Recibido >= CurrentTotal ? 1 : 0;
             Faltante = CurrentTotal - Recibido;
             // With an entry, only that entry is sent for removal. Without one, the whole local
             // list is sent.
@@ -148,14 +149,14 @@ namespace CajaAdicional.Views {
             moneyAbono.Date = DateTime.Now;
             moneyAbono.Type = (int)type;
             moneyAbono.Total = cantidad;
-            var abonoBytype = (from x in Items where x.Type == moneyAbono.Type select x);
+            var abonoBytype = (from x in Items where x.Type == moneyAbono.Type select x).ToList();
             if (abonoBytype != null) {
                 if (Invoice.Paid != 0) {
                     for (int i = 0; i < abonoBytype.Count(); i++)
                     {
-                        var abonoPrewvie = Items[i];
+                        var abonoPrewvie = abonoBytype[i];
                         abonosprewvies += abonoPrewvie.Total;
-                        Items.Remove(moneyAbono);
+                        Items.Remove(abonoPrewvie);
                     }
                 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using CajaAdicional.Dictionary;
@@ -210,6 +211,7 @@ namespace CajaAdicional.Views
                 }
 
                 Title = table.Name;
+                Anotacion = table.Anotation;
 
                 // The cart is restored from the table's stored JSON before the server is asked for
                 // the current order, so totals show immediately.
@@ -613,18 +615,19 @@ namespace CajaAdicional.Views
                     {
                         if (item.Iva > 0)
                         {
-                            // The rate is built as text. A one-digit Iva gets a leading zero: Iva
-                            // 8 gives 1.08 and 0.08, Iva 16 gives 1.16 and 0.16. Example: Price
-                            // 116 with Iva 16 gives 116 / 1.16 × 0.16 = 16.00.
+                            // The rate is built as text, read with a decimal point on every device
+                            // culture. A one-digit Iva gets a leading zero: Iva 8 gives 1.08 and
+                            // 0.08, Iva 16 gives 1.16 and 0.16. Example: Price 116 with Iva 16
+                            // gives 116 / 1.16 × 0.16 = 16.00.
                             if (item.Iva.ToString().Length == 1)
                             {
                                 // Each line is rounded to two decimals before summing, so the
                                 // total tax can differ by cents from taxing the sum.
-                                tax += Math.Round((item.Price / Convert.ToDecimal("1.0" + item.Iva)) * Convert.ToDecimal("0.0" + item.Iva), 2);
+                                tax += Math.Round((item.Price / Convert.ToDecimal("1.0" + item.Iva, CultureInfo.InvariantCulture)) * Convert.ToDecimal("0.0" + item.Iva, CultureInfo.InvariantCulture), 2);
                             }
                             else
                             {
-                                tax += Math.Round((item.Price / Convert.ToDecimal("1." + item.Iva)) * Convert.ToDecimal("0." + item.Iva), 2);
+                                tax += Math.Round((item.Price / Convert.ToDecimal("1." + item.Iva, CultureInfo.InvariantCulture)) * Convert.ToDecimal("0." + item.Iva, CultureInfo.InvariantCulture), 2);
                             }
                         }
                     }
@@ -714,14 +717,14 @@ namespace CajaAdicional.Views
                 if (SellItems.Remove(item))
                 {
                     CurrentTotal = Total();
-                    int units = 1;
+                    decimal units = item.Units;
 
-                    // The listed catalog entry with the same Id has its Units set back to 1 when
-                    // its cart line is removed.
+                    // The listed catalog entry with the same Id gets back the units that its cart
+                    // line took off its shown stock (a stocked unit line not yet sent).
                     var _item = Items.Where(x => x.Id == item.Id).FirstOrDefault();
-                    if (_item != null)
+                    if (_item != null && _item.Inventariar && item.TypeUnit == (int)ItemType.unidades && !item.isPrint)
                     {
-                        _item.Units = units;
+                        _item.Units += units;
                     }
                 }
             }
@@ -813,7 +816,7 @@ namespace CajaAdicional.Views
                     }
                     CurrentTotal = Total();
                     table.Employee = Globals.user.Name;
-                    table.Anotation = table.Anotation;
+                    table.Anotation = Anotacion;
                     table.Total = CurrentTotal;
                 }
 

@@ -87,10 +87,17 @@ namespace CajaAdicional.Views
                         UserDialogs.Instance.ShowLoading("Escaneando Dispositivos...");
                         // Short pause so the loading overlay can render before the scan starts.
                         await Task.Delay(100);
-                        await DependencyService.Get<BT>().GetDevices();
-                        // HideLoading is not in a finally block, so if GetDevices throws, the
-                        // overlay stays up and the exception leaves this async void handler.
-                        UserDialogs.Instance.HideLoading();
+                        try
+                        {
+                            await DependencyService.Get<BT>().GetDevices();
+                            UserDialogs.Instance.HideLoading();
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failed scan hides the overlay and says why, as a failed connect does.
+                            UserDialogs.Instance.HideLoading();
+                            await DisplayAlert("Error", ex.Message, "Ok");
+                        }
                     }
                 }
                 else
@@ -114,8 +121,16 @@ namespace CajaAdicional.Views
                         
                         UserDialogs.Instance.ShowLoading("Escaneando Dispositivos...");
                         await Task.Delay(100);
-                        await DependencyService.Get<BT>().GetDevices();
-                        UserDialogs.Instance.HideLoading();
+                        try
+                        {
+                            await DependencyService.Get<BT>().GetDevices();
+                            UserDialogs.Instance.HideLoading();
+                        }
+                        catch (Exception ex)
+                        {
+                            UserDialogs.Instance.HideLoading();
+                            await DisplayAlert("Error", ex.Message, "Ok");
+                        }
                     }
                     else
                     {

@@ -88,9 +88,11 @@ namespace CajaAdicional.Views {
                     }
                     // isScanning stays true through the beep, the 250 ms message and this 1000 ms
                     // wait, so one read locks out new ones for about 1.25 s before ScanInit clears
-                    // the flag.
+                    // the flag. A page left in that time keeps its camera off; OnAppearing starts
+                    // it again.
                     await Task.Delay (1000); // Espera para evitar que lea muchas veces el codigo de barras
-                    ScanInit ();
+                    if (Here)
+                        ScanInit ();
                 }
             });
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -395,6 +396,8 @@ namespace CajaAdicional.Views
                 ws.Moneys = Items;
                 ws.Total = CurrentTotal;
                 ws.SubTotal = SubTotal;
+                // The change is what was received over the total; a sale not covered has none.
+                Cambio = Math.Max(0, Recibido - CurrentTotal);
                 ws.Cambio = Cambio;
                 ws.Recibido = Recibido;
                 ws.Impuesto = TaxWithDescuento;
@@ -405,7 +408,9 @@ namespace CajaAdicional.Views
             }
             catch (Exception e)
             {
-
+                // The sale was not sent: the loading is hidden and the reason shown.
+                UserDialogs.Instance.HideLoading();
+                await DisplayAlert("Error", e.Message, "Aceptar");
             }
         }
 
@@ -500,12 +505,13 @@ namespace CajaAdicional.Views
 
         async Task onPending()
         {
-            // Convert.ToDecimal parses with the current culture. Empty or unparsable input throws
-            // and is treated as 0, and a zero or negative amount is never added.
+            // The keypad types a decimal point, so the amount is read with it on every device
+            // culture. Empty or unparsable input throws and is treated as 0, and a zero or
+            // negative amount is never added.
             decimal result = 0;
             try
             {
-                result = Convert.ToDecimal(Numbers);
+                result = Convert.ToDecimal(Numbers, CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -541,7 +547,7 @@ namespace CajaAdicional.Views
             decimal result = 0;
             try
             {
-                result = Convert.ToDecimal(Numbers);
+                result = Convert.ToDecimal(Numbers, CultureInfo.InvariantCulture);
             }
             catch
             {

@@ -156,8 +156,13 @@ namespace CajaAdicional.Views
             var item = e.Item as Tables;
             if (item != null)
             {
-                // Tapping an item opens its order page directly, with no waiter check and no
-                // server request.
+                // Tapping an item opens its order page directly, with no server request, under
+                // the same waiter check as "Ver".
+                if (Settings.OnlyTableEmployer && !Globals.IsAdmin(Globals.user) && item.UserID > 0 && item.UserID != Globals.user.ID)
+                {
+                    await DisplayAlert("Restringido", "Solo el mesero de la mesa puede realizar las ordenes.", "OK");
+                    return;
+                }
                 await Navigation.PushAsync(new MainPage(item));
             }
         }
