@@ -82,7 +82,7 @@ namespace CajaAdicional.Popups
 
         async void onVariable(object sender, EventArgs e)
         {
-            Close();
+            await Close();
             if(ItemVariableDialog.Instance == null)
             {
                 var itemvariable = new ItemVariableDialog(item);

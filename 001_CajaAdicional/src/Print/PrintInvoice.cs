@@ -109,8 +109,9 @@ namespace CajaAdicional.Print
                 paid = "\nNota: " + invoice.InvoiceCode + NoteType;
 
             var Employee = "";
+            // Without the note line, the employee starts a line of its own after the time.
             if (invoice.Employee != "")
-                Employee = "Empleado: " + invoice.Employee;
+                Employee = (invoice.Paid == 4 ? "\n" : "") + "Empleado: " + invoice.Employee;
 
             await Printer.PrintText("Fecha: " + invoice.Date.ToString(Strings.FormatDate) + ", " + invoice.Date.ToString(Strings.FormatTime)
                                                       + paid + Employee + "\n" + Separador());

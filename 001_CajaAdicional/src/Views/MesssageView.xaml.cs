@@ -75,9 +75,9 @@ namespace CajaAdicional.Views
                     timer--;
                 }    
            });
-            // The posted block may not have run yet, so this value can still be true on the tick
-            // that hides the strip; the timer stops once a later tick reads false.
-            return ret;
+            // The posted block has not run yet, so the tick that hides the strip (timer at 0) stops
+            // the timer itself, and no old timer outlives its message.
+            return ret && timer > 0;
         }
     }
 }

@@ -121,7 +121,7 @@ namespace CajaAdicional.Views
         /// </summary>
         private void InitializeComponent()
         {
-            var blackFont = CreateFont("SFProDisplay-Black.ttf#SF Pro Display", "/Assets/SFProDisplay-Black#SF Pro Display", "SFProDisplay-Black");
+            var blackFont = CreateFont("SFProDisplay-Black.ttf#SF Pro Display", "/Assets/SFProDisplay-Black.ttf#SF Pro Display", "SFProDisplay-Black");
             var heavyFont = CreateFont("SFProDisplay-Heavy.ttf#SF Pro Display", "/Assets/SFProDisplay-Heavy.ttf#SF Pro Display", "SFProDisplay-Heavy");
             var boldFont = CreateFont("SFProDisplay-Bold.ttf#SF Pro Display", "/Assets/SFProDisplay-Bold.ttf#SF Pro Display", "SFProDisplay-Bold");
             var mediumFont = CreateFont("SFProDisplay-Medium.ttf#SF Pro Display", "/Assets/SFProDisplay-Medium.ttf#SF Pro Display", "SFProDisplay-Medium");
