@@ -10,7 +10,7 @@ using System.ComponentModel;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Spiffy.Plugins.CarouselView.Abstractions;
+using CarouselView.FormsPlugin.Abstractions;
 using CajaAdicional.Views;
 
 namespace CajaAdicional.Popups

@@ -1,11 +1,11 @@
-// Stand-in for Spiffy.Plugins.CarouselView: CarouselViewControl is a one-cell Grid holding one view per
+// Stand-in for CarouselView.FormsPlugin: CarouselViewControl is a one-cell Grid holding one view per
 // item (the item itself when it is a View, else one made from ItemTemplate with the item as
 // BindingContext); only the view at Position is visible. It is rebuilt when ItemsSource is replaced or changes.
 using System.Collections;
 using System.Collections.Specialized;
 using Xamarin.Forms;
 
-namespace Spiffy.Plugins.CarouselView.Abstractions
+namespace CarouselView.FormsPlugin.Abstractions
 {
     public class CarouselViewControl : Grid
     {
