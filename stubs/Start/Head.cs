@@ -1,4 +1,4 @@
-// Stand-in for the Android head (002_CajaAdicionalDroid): the DependencyService classes that the
+// Stand-in for the Android head (CajaAdicional.Droid): the DependencyService classes that the
 // head registers for the shared code, over the plugin stand-ins of stubs/Plugins.
 using System;
 using System.Collections.ObjectModel;
