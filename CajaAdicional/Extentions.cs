@@ -25,17 +25,17 @@ namespace CajaAdicional
                 case TypeUnits.Kilos:
                     // Dividing by 1000 and then multiplying by 1000 cancel out, so kilos give the
                     // same value as Real_Price * Units. For example, 12.50 × 0.4 = 5.00.
-                    _item.Price = Convert.ToDecimal((_item.Real_Price / 1000) * (_item.Units * 1000));
+                    _item.Price = (_item.Real_Price / 1000) * (_item.Units * 1000);
                     break;
                 
                 case TypeUnits.Litros:
-                    _item.Price = Convert.ToDecimal((_item.Real_Price / 1000) * (_item.Units*1000));
+                    _item.Price = (_item.Real_Price / 1000) * (_item.Units*1000);
                     break;
            
                 case TypeUnits.Metros:
                     // Metres cancel the same way with 100, so every branch equals Real_Price *
                     // Units.
-                    _item.Price = Convert.ToDecimal((_item.Real_Price / 100) * (_item.Units * 100));
+                    _item.Price = (_item.Real_Price / 100) * (_item.Units * 100);
                     break;
 
                 default:

@@ -57,13 +57,13 @@ namespace CajaAdicional.Popups
 					// Dividing by 1000 and multiplying by 1000 cancel out, so the price is the
 					// unit price times Units; for example, 120.00 per kilo at 0.350 kilos gives
 					// 42.00. Any other unit type keeps the catalogue price.
-					clone.Price = Convert.ToDecimal(((Item.Price / 1000) * (Units * 1000)));
+					clone.Price = (Item.Price / 1000) * (Units * 1000);
 					break;
 				case TypeUnits.Litros:
-					clone.Price = Convert.ToDecimal(((Item.Price / 1000) * (Units * 1000)));
+					clone.Price = (Item.Price / 1000) * (Units * 1000);
 					break;
 				case TypeUnits.Metros:
-					clone.Price = Convert.ToDecimal(((Item.Price / 100) * (Units * 100)));
+					clone.Price = (Item.Price / 100) * (Units * 100);
 					break;
 				default:
 					break;

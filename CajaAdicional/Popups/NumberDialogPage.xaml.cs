@@ -84,7 +84,7 @@ namespace CajaAdicional.Popups
         }
         async Task onDelete()
         {
-            string o = Numbers.ToString();
+            string o = Numbers;
             if (!string.IsNullOrEmpty(o))
             {
                 if (o.Length > 0)

@@ -112,7 +112,7 @@ namespace CajaAdicional.Popups
         // Método para eliminar un número ingresado
         private async Task onDelete()
         {
-            string n = Numbers.ToString();
+            string n = Numbers;
 
             if (!string.IsNullOrEmpty(n) && n.Length > 0)
             {
@@ -351,9 +351,9 @@ namespace CajaAdicional.Popups
             // On Android and UWP the family is "file#face name", so the .ttf file name and the "SF
             // Pro Display" face must both match the bundled font. iOS uses only the bare font
             // name.
-            font.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = fontName + ".ttf#SF Pro Display" });
-            font.Platforms.Add(new On { Platform = new List<string> { "UWP" }, Value = "/Assets/" + fontName + ".ttf#SF Pro Display" });
-            font.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = fontName });
+            font.Platforms.Add(new On { Platform = new List<string> { Device.Android }, Value = fontName + ".ttf#SF Pro Display" });
+            font.Platforms.Add(new On { Platform = new List<string> { Device.UWP }, Value = "/Assets/" + fontName + ".ttf#SF Pro Display" });
+            font.Platforms.Add(new On { Platform = new List<string> { Device.iOS }, Value = fontName });
             return font;
         }
 

@@ -126,10 +126,8 @@ namespace CajaAdicional.Print
 
             await Printer.PrintText("Nombre: " + client.Name + cRFC + Direccion + telefono + "\n" + Separador());
 
-            var i = 0;
             foreach (var item in historial)
             {
-                i++;
 
                 if (item.TypeUnit == (int)TypeUnits.ComboBox)
                 {
@@ -287,10 +285,10 @@ namespace CajaAdicional.Print
                 case TypeUnits.Kilos:
                     // For weighed or measured items, Real_Price is per kilo or litre and UnitPeso
                     // is in grams or ml. Example: 80 per kilo times 250 g gives 80/1000*250 = 20.
-                    Importe = string.Format("{0:C}", Convert.ToDecimal((item.Real_Price / 1000) * item.UnitPeso));
+                    Importe = string.Format("{0:C}", (item.Real_Price / 1000) * item.UnitPeso);
                     break;
                 case TypeUnits.Litros:
-                    Importe = string.Format("{0:C}", Convert.ToDecimal((item.Real_Price / 1000) * item.UnitPeso));
+                    Importe = string.Format("{0:C}", (item.Real_Price / 1000) * item.UnitPeso);
                     break;
                 default:
                     // Other unit types are priced as unit price times unit count.

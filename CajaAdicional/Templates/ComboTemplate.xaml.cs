@@ -166,7 +166,7 @@ namespace CajaAdicional.Templates
 
             // Option 0 is the single-choice case; it refuses to continue with nothing selected,
             // while the multiple case may return an empty list.
-            if ( Combo.option == 0 )
+            if ( (ComboOption)Combo.option == ComboOption.Unica )
             {
                if ( Selecteds.Count == 0 )
                {

@@ -187,7 +187,7 @@ namespace CajaAdicional.Views {
         }
 
         private void onEfectivoResult(object sender, decimal cantidad) {
-            var flag = Convert.ToBoolean((int)sender);
+            Convert.ToBoolean((int)sender);
             if (cantidad > 0) {
 
                 // Faltante is recomputed from the current figures before the cap is applied.

@@ -450,13 +450,13 @@ namespace CajaAdicional.Views
             {
                 // Group items (TypeUnit 3) and combos with sub-items (5) leave here. Their popup
                 // decides what finally reaches the cart.
-                if (_item.TypeUnit == 3)
+                if (_item.TypeUnit == (int)TypeUnits.Grupo)
                 {
                     var page = new ItemGroupSelectPage(_item);
                     await PopupNavigation.Instance.PushAsync(page);
                     return;
                 }
-                else if (_item.TypeUnit == 5 && !string.IsNullOrEmpty(_item.Items))
+                else if (_item.TypeUnit == (int)ItemType.combo && !string.IsNullOrEmpty(_item.Items))
                 {
                     var page = new ItemComboSelectPage(_item);
                     await PopupNavigation.Instance.PushAsync(page);
@@ -656,7 +656,7 @@ namespace CajaAdicional.Views
                         {
                             // Added tax is charged on top of Price at Iva percent and is not
                             // rounded here.
-                            tax += Convert.ToDecimal((item.Iva / 100m) * item.Price);
+                            tax += (item.Iva / 100m) * item.Price;
                         }
                     }
                 }
@@ -682,7 +682,7 @@ namespace CajaAdicional.Views
                 // Se verifica si tiene descuento
                 if (Descuento > 0)
                 {
-                    _tax -= Convert.ToDecimal(_tax / 100 * Descuento);
+                    _tax -= _tax / 100 * Descuento;
                     return _tax;
                 }
                 return _tax;

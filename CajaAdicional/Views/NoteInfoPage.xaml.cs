@@ -484,9 +484,9 @@ namespace CajaAdicional.Views
         private static OnPlatform<string> CreateFont(string android, string uwp, string ios)
         {
             var font = new OnPlatform<string>();
-            font.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = android });
-            font.Platforms.Add(new On { Platform = new List<string> { "UWP" }, Value = uwp });
-            font.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = ios });
+            font.Platforms.Add(new On { Platform = new List<string> { Device.Android }, Value = android });
+            font.Platforms.Add(new On { Platform = new List<string> { Device.UWP }, Value = uwp });
+            font.Platforms.Add(new On { Platform = new List<string> { Device.iOS }, Value = ios });
             return font;
         }
 

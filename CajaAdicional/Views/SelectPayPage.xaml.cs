@@ -136,7 +136,7 @@ namespace CajaAdicional.Views
         /// <summary>
         /// 0 selects cash and 1 selects card. It chooses the PayType used by the keypad commands.
         /// </summary>
-        int SelectPayed = 0;
+        PayType SelectPayed = PayType.Money;
 
         public SelectPayPage(List<Inventario> sellItems, Clients client, Tables table, decimal total, decimal promocion, decimal subTotal, decimal taxWithDescuento,string anotacion)
         {
@@ -210,7 +210,7 @@ namespace CajaAdicional.Views
         private async void onEfectivo(object sender, EventArgs e)
         {
             Caption = "EFECTIVO";
-            SelectPayed = 0;
+            SelectPayed = PayType.Money;
 
             barEfectivo.BackgroundColor = Color.FromHex("#007AFE");
             barTarjeta.BackgroundColor = Color.White;
@@ -316,7 +316,7 @@ namespace CajaAdicional.Views
         private async void onTarjeta(object sender, EventArgs e)
         {
             Caption = "TARJETA";
-            SelectPayed = 1;
+            SelectPayed = PayType.CreditCard;
 
             barTarjeta.BackgroundColor = Color.FromHex("#007AFE");
             barEfectivo.BackgroundColor = Color.White;
@@ -478,7 +478,7 @@ namespace CajaAdicional.Views
 
         async Task onDelete()
         {
-            string q = Numbers?.ToString();
+            string q = Numbers;
             if (!string.IsNullOrEmpty(q))
             {
                 if (q.Length > 0)
@@ -520,7 +520,7 @@ namespace CajaAdicional.Views
 
             // SelectPayed 0 means cash and 1 means card, set by the onEfectivo and onTarjeta tab
             // handlers.
-            if (SelectPayed == 0)
+            if (SelectPayed == PayType.Money)
             {
                 if (result > 0)
                 {
@@ -558,7 +558,7 @@ namespace CajaAdicional.Views
             // even when the amount was rejected.
             Numbers = string.Empty;
 
-            if (SelectPayed == 0)
+            if (SelectPayed == PayType.Money)
             {
                 if (result > 0)
                 {
