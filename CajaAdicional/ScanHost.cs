@@ -13,16 +13,16 @@ namespace CajaAdicional
     {
         private int port = 21021;
         private string host;
-        private string _host = "";
+        private string url = "";
         public EventHandler<object> CallBack;
 
         protected bool Disposed { get; private set; }
 
         private Websockets.IWebSocketConnection client;
 
-        public ScanHost(string ipBase, bool resolveNames = false)
+        public ScanHost(string address, bool resolveNames = false)
         {
-            host = ipBase;
+            host = address;
             Config();
             Init();
         }
@@ -33,7 +33,7 @@ namespace CajaAdicional
         }
         void Init()
         {
-            _host = $"ws://{host}:{port}/TeltelinPOS";
+            url = $"ws://{host}:{port}/TeltelinPOS";
 
             client = Websockets.WebSocketFactory.Create();
 
@@ -50,7 +50,7 @@ namespace CajaAdicional
         {
             try
             {
-                client.Open(_host, null, null);
+                client.Open(url, null, null);
             }
             catch (Exception) { }
         }

@@ -13,9 +13,9 @@ namespace CajaAdicional.Dictionary {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
       // This parse sits outside the try, so a null or non-boolean value throws to the binding
       // instead of showing the unchecked icon.
-      Boolean asc = Boolean.Parse(value.ToString());
+      Boolean selected = Boolean.Parse(value.ToString());
       try {
-        if (asc) {
+        if (selected) {
           return ImageSource.FromFile("images/icons/icon_check.png");
         } else {
           return ImageSource.FromFile("images/icons/icon_uncheck.png");

@@ -92,7 +92,7 @@ namespace CajaAdicional.Popups
             CancellationToken token = cancellationTokenSource.Token;
             List<string> lstIp = Globals.GetMyAddress();
             string ip = lstIp.FirstOrDefault();
-            string _host = ip.Substring(0, ip.LastIndexOf(".")) + ".";
+            string subnet = ip.Substring(0, ip.LastIndexOf(".")) + ".";
 
             UserDialogs.Instance.ShowLoading("Escaneando Red...");
             // Brief pause so the loading dialog can appear before the probe loop starts.
@@ -104,7 +104,7 @@ namespace CajaAdicional.Popups
                 // A second tap on the magnifier stops the probing.
                 if (token.IsCancellationRequested)
                     break;
-                ScanHost scan = new ScanHost($"{_host}{i}", false);
+                ScanHost scan = new ScanHost($"{subnet}{i}", false);
                 scan.CallBack += onHostDetect;
                 scan.TryConnect();
                 // Stops probing once a global client reports connected; otherwise, unless a second

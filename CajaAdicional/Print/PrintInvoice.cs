@@ -306,18 +306,18 @@ namespace CajaAdicional.Print
             }
              // The name is cut or padded to MaxType columns, but the padded value is never
              // printed; the line below prints the full Description.
-             var DescriptionLength = item.Description;
+             var description = item.Description;
 
-            if (DescriptionLength.Length > MaxType)
-                DescriptionLength = DescriptionLength.Substring(0, MaxType);
+            if (description.Length > MaxType)
+                description = description.Substring(0, MaxType);
 
-            if (DescriptionLength.Length < MaxType)
+            if (description.Length < MaxType)
             {
                 var spaceLength = string.Empty;
-                for (int i = DescriptionLength.Length; i < MaxType; i++)
+                for (int i = description.Length; i < MaxType; i++)
                     spaceLength += " ";
 
-                DescriptionLength += spaceLength;
+                description += spaceLength;
             }
 
             var Units = "     ";

@@ -13,7 +13,7 @@ namespace CajaAdicional.Socket
         IWebSocketConnection client;
         public bool IsConnected { get; private set; }
         bool isconnecting;
-        string _host;
+        string url;
 
         public EventHandler<object> CallBack { get; set; }
 
@@ -41,7 +41,7 @@ namespace CajaAdicional.Socket
         void Init()
         {
             IsConnected = false;
-            _host = "ws://" + host + ":" + port + "/TeltelinPOS";
+            url = "ws://" + host + ":" + port + "/TeltelinPOS";
             client = WebSocketFactory.Create();
 
             client.OnMessage += Client_OnMessage;
@@ -100,7 +100,7 @@ namespace CajaAdicional.Socket
                 if (isconnecting == false)
                 {
                     isconnecting = true;
-                    client.Open(_host);
+                    client.Open(url);
                     await Task.Delay(TimeSpan.FromSeconds(15));
                     isconnecting = false;
                 }

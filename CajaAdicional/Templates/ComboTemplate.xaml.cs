@@ -199,9 +199,9 @@ namespace CajaAdicional.Templates
                       {
                          // Single choice clears every item before selecting the tapped one, so
                          // exactly one stays selected and tapping it again keeps it selected.
-                         foreach ( mComboItemBox itsm in Items )
+                         foreach ( mComboItemBox box in Items )
                          {
-                            itsm.select = false;
+                            box.select = false;
                          }
                          item.select = true;
                       }

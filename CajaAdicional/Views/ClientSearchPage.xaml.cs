@@ -24,22 +24,22 @@ namespace CajaAdicional.Views
 
         private async void onSearchBar(object sender, EventArgs e)
         {
-            var item = sender as SearchBar;
+            var searchBar = sender as SearchBar;
             // An empty or null query sends no request, and the last result list stays on screen.
-            if (item != null && !string.IsNullOrEmpty(item.Text))
+            if (searchBar != null && !string.IsNullOrEmpty(searchBar.Text))
             {
-                await Globals.client.SendMessage(WebType.GetFilterClient, item.Text, onFilterClient);
+                await Globals.client.SendMessage(WebType.GetFilterClient, searchBar.Text, onFilterClient);
             }
         }
 
         void onFilterClient(object sender, object e)
         {
-            var item = e as List<Clients>;
-            if (item != null)
+            var clients = e as List<Clients>;
+            if (clients != null)
             {
                 // The list is replaced as a whole rather than changed in place, so ItemsSource
                 // must be set again for the ListView to show the new rows.
-                items = item;
+                items = clients;
                 Data.ItemsSource = items;
             }
         }

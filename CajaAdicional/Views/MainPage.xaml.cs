@@ -44,7 +44,7 @@ namespace CajaAdicional.Views
         public Command onScanItemCommand => _onScanItemCommand ?? (_onScanItemCommand = new Command(async () => await onScan()));
         public Command onPrintCommand => _onPrintCommand ?? (_onPrintCommand = new Command(async () => await onPrint()));
         public Command onPendientesCommand => _onPendientesCommand ?? (_onPendientesCommand = new Command(async () => await onPendientes()));
-        public Command onMenu1Command => _onMenu1Command ?? (_onMenu1Command = new Command(async () => await onMenu1()));
+        public Command onReloadCommand => _onReloadCommand ?? (_onReloadCommand = new Command(async () => await onReload()));
         public Command onMenu2Command => _onMenu2Command ?? (_onMenu2Command = new Command(async () => await onMenu2()));
         public Command onPrinterCommand => _onPrinterCommand ?? (_onPrinterCommand = new Command(async () => await onPrinter()));
         public Command onCleanSellCommand => _onCleanSellCommand ?? (_onCleanSellCommand = new Command(async () => await onCleanSell()));
@@ -52,7 +52,7 @@ namespace CajaAdicional.Views
         private Command _onScanItemCommand;
         private Command _onPrintCommand;
         private Command _onPendientesCommand;
-        private Command _onMenu1Command;
+        private Command _onReloadCommand;
         private Command _onMenu2Command;
         private Command _onPrinterCommand;
         private Command _onCleanSellCommand;
@@ -147,33 +147,33 @@ namespace CajaAdicional.Views
         /// Star heights let the two rows share the space. Setting one to 0 Absolute hides that row
         /// entirely.
         /// </summary>
-        private GridLength _rowHeight = new GridLength(5, GridUnitType.Star);
+        private GridLength _orderRowHeight = new GridLength(5, GridUnitType.Star);
 
-        public GridLength RowHeight
+        public GridLength OrderRowHeight
         {
             get
             {
-                return _rowHeight;
+                return _orderRowHeight;
             }
             set
             {
-                _rowHeight = value;
-                OnPropertyChanged("RowHeight");
+                _orderRowHeight = value;
+                OnPropertyChanged("OrderRowHeight");
             }
         }
 
-        private GridLength _rowHeight2 = new GridLength(5, GridUnitType.Star);
+        private GridLength _chargeRowHeight = new GridLength(5, GridUnitType.Star);
 
-        public GridLength RowHeight2
+        public GridLength ChargeRowHeight
         {
             get
             {
-                return _rowHeight2;
+                return _chargeRowHeight;
             }
             set
             {
-                _rowHeight2 = value;
-                OnPropertyChanged("RowHeight2");
+                _chargeRowHeight = value;
+                OnPropertyChanged("ChargeRowHeight");
             }
         }
 
@@ -207,7 +207,7 @@ namespace CajaAdicional.Views
                 // Non-admin users lose the second row while working on a table.
                 if (!Globals.IsAdmin(Globals.user))
                 {
-                    RowHeight2 = new GridLength(0, GridUnitType.Absolute);
+                    ChargeRowHeight = new GridLength(0, GridUnitType.Absolute);
                 }
 
                 Title = table.Name;
@@ -230,7 +230,7 @@ namespace CajaAdicional.Views
             else
             {
                 // With no table, the table row is collapsed.
-                RowHeight = new GridLength(0, GridUnitType.Absolute);
+                OrderRowHeight = new GridLength(0, GridUnitType.Absolute);
             }
 
             Categorias.ItemsSource = CatItems;
@@ -878,7 +878,7 @@ namespace CajaAdicional.Views
             }
         }
 
-        private async Task onMenu1()
+        private async Task onReload()
         {
             Globals.client.SendMessage(WebType.GetCategories, null);
         }
@@ -1119,7 +1119,7 @@ namespace CajaAdicional.Views
             ToolbarItems.Add(scanItem);
 
             var reloadItem = new ToolbarItem { Text = "Recargar", Priority = 0, Order = ToolbarItemOrder.Secondary };
-            reloadItem.SetBinding(MenuItem.CommandProperty, "onMenu1Command");
+            reloadItem.SetBinding(MenuItem.CommandProperty, "onReloadCommand");
             ToolbarItems.Add(reloadItem);
 
             var printersItem = new ToolbarItem { Text = "Impresoras", Priority = 0, Order = ToolbarItemOrder.Secondary };
@@ -1404,10 +1404,10 @@ namespace CajaAdicional.Views
 
             var buttonsGrid = new Grid { ColumnSpacing = 0, RowSpacing = 0, Margin = new Thickness(0) };
             var orderRow = new RowDefinition();
-            orderRow.SetBinding(RowDefinition.HeightProperty, "RowHeight");
+            orderRow.SetBinding(RowDefinition.HeightProperty, "OrderRowHeight");
             buttonsGrid.RowDefinitions.Add(orderRow);
             var chargeRow = new RowDefinition();
-            chargeRow.SetBinding(RowDefinition.HeightProperty, "RowHeight2");
+            chargeRow.SetBinding(RowDefinition.HeightProperty, "ChargeRowHeight");
             buttonsGrid.RowDefinitions.Add(chargeRow);
 
             var orderButton = new Button

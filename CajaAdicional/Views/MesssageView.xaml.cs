@@ -16,7 +16,7 @@ namespace CajaAdicional.Views
         /// <summary>
         /// Static, so while any instance is showing a message, calls on every instance are ignored.
         /// </summary>
-        private static bool ret = false;
+        private static bool isShowing = false;
 
         public static MesssageView window
         {
@@ -48,13 +48,13 @@ namespace CajaAdicional.Views
         }
         public void MessageShow(string message ,Color color )
         {
-            if (!ret)
+            if (!isShowing)
             {
                 timer =3;
                 _Status.BackgroundColor = color;
                 _Message.Text = message;
                 _Status.IsVisible = true;
-                ret = true;
+                isShowing = true;
                 Device.StartTimer(TimeSpan.FromSeconds(1), onTimer);
                 
             }
@@ -67,17 +67,17 @@ namespace CajaAdicional.Views
                 // to 0 and the fourth tick hides the strip.
                 if (timer == 0)
                 {                  
-                    ret = false;
+                    isShowing = false;
                     _Status.IsVisible = false;
                 }
-                if (ret)
+                if (isShowing)
                 {
                     timer--;
                 }    
            });
             // The posted block has not run yet, so the tick that hides the strip (timer at 0) stops
             // the timer itself, and no old timer outlives its message.
-            return ret && timer > 0;
+            return isShowing && timer > 0;
         }
     }
 }

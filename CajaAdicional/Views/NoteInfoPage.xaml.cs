@@ -89,11 +89,11 @@ namespace CajaAdicional.Views
         {
             if (invoice.Paid == 0)
             {
-                var popup = new AbonosPage(invoice);
+                var abonosPage = new AbonosPage(invoice);
                 // Subscribe before pushing so the handler is attached while the payment page is
                 // open.
-                popup.CallBack += AbonoCallback;
-                await Navigation.PushAsync(popup);
+                abonosPage.CallBack += AbonoCallback;
+                await Navigation.PushAsync(abonosPage);
             } else
             {
                 await DisplayAlert("Pagado", "Esta nota ya ha sido pagada.", "OK");

@@ -199,11 +199,11 @@ namespace CajaAdicional.Views
         async void onCreateOrdenOK(object sender, object e)
         {
             // Navigation happens only when the server reply is a TableOrders.
-            TableOrders invoice = e as TableOrders;
+            TableOrders orden = e as TableOrders;
             UserDialogs.Instance.HideLoading();
-            if (invoice != null)
+            if (orden != null)
             {
-                await Navigation.PushAsync(new OrdenOkPage(invoice));
+                await Navigation.PushAsync(new OrdenOkPage(orden));
             }
         }
 

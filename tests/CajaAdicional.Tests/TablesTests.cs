@@ -101,7 +101,7 @@ namespace CajaAdicional.Tests
             await session.Host.WaitFor(() => sale.Client.ID == 2, "the table's client");
             var line = await session.Host.Run(() =>
             {
-                Assert.Equal(0, sale.RowHeight2.Value);
+                Assert.Equal(0, sale.ChargeRowHeight.Value);
                 Assert.Equal(40m, sale.CurrentTotal);
                 return sale.SellItems.Single();
             });

@@ -295,12 +295,12 @@ namespace CajaAdicional.Socket.Functions
             {
                 try
                 {
-                    Models.Invoice order = JsonConvert.DeserializeObject<Models.Invoice>(item.Invoice.ToString());
+                    Models.Invoice invoice = JsonConvert.DeserializeObject<Models.Invoice>(item.Invoice.ToString());
                     Models.Business biz = JsonConvert.DeserializeObject<Models.Business>(item.Business.ToString());
                     Models.Clients cli = JsonConvert.DeserializeObject<Models.Clients>(item.Client.ToString());
                     System.Collections.Generic.List<Models.Abonos> abonos = JsonConvert.DeserializeObject<System.Collections.Generic.List<Models.Abonos>>(item.Abonos.ToString());
 
-                    Print.PrintInvoice print = new Print.PrintInvoice(order, biz, cli, abonos);
+                    Print.PrintInvoice print = new Print.PrintInvoice(invoice, biz, cli, abonos);
                     print.Print(false);
                 }
                 catch (Exception)
@@ -365,7 +365,7 @@ namespace CajaAdicional.Socket.Functions
             WebData item = JsonConvert.DeserializeObject<WebData>(msg.Data.ToString());
             if (item != null)
             {
-                int isAdmin = JsonConvert.DeserializeObject<int>(item.Data[0].ToString());
+                int environment = JsonConvert.DeserializeObject<int>(item.Data[0].ToString());
                 Models.Users user = JsonConvert.DeserializeObject<Models.Users>(item.Data[1].ToString());
                 System.Collections.Generic.List<Models.Places> places = JsonConvert.DeserializeObject<System.Collections.Generic.List<Models.Places>>(item.Data[2].ToString());
                 try
@@ -386,7 +386,7 @@ namespace CajaAdicional.Socket.Functions
                 {
                     if (Globals.client.CallBack != null)
                     {
-                        Globals.client.CallBack(isAdmin, user);
+                        Globals.client.CallBack(environment, user);
 
                     }
                 }
