@@ -1,4 +1,4 @@
-// Stand-in for the POS server: one handler per message of PROTOCOL §B.5, each computing its reply from the stored state.
+// Stand-in for the POS server: one handler per message the client sends, each computing its reply from the stored state.
 using CajaAdicional.Models;
 using CajaAdicional.Socket;
 using Newtonsoft.Json;
@@ -151,7 +151,7 @@ namespace PosServer
                     n.Anotation ??= "";
                     n.Employee ??= "";
                     s.Tables.Add(n);
-                    Reply(WebType.CreateTable, n); // fires and clears the dialog's callback first (PROTOCOL §B.3)
+                    Reply(WebType.CreateTable, n); // fires and clears the dialog's callback first
                     Reply(WebType.GetTables, TablesOf(n.PlaceID));
                     BroadcastTables(n.PlaceID);
                     break;

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace CajaAdicional.Tests
 {
-    /// <summary>The counter sale on MainPage: catalogue, cart and its dialogs (PROTOCOL J5–J9, J11).</summary>
+    /// <summary>The counter sale on MainPage: catalogue, cart and its dialogs.</summary>
     public class SaleTests
     {
         [Fact]
